@@ -1,0 +1,8 @@
+using Android.Runtime;
+
+namespace elraLor
+{
+    public class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}

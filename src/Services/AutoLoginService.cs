@@ -1,0 +1,129 @@
+using System;
+using System.Net.Http;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json;
+using elraLor.Service;
+using elraLor.Services;
+
+namespace elraLor.Services
+{
+    class AutoLoginService : IAutoLoginService
+    {
+        IGenericService _genericService;
+        IFetchDataFromMobile _fetchDataFromMobile;
+        IPreferencesService _preferencesService;
+
+        public AutoLoginService(IGenericService genericService, IFetchDataFromMobile fetchDataFromMobile, IPreferencesService preferencesService)
+        {
+            _genericService = genericService;
+            _fetchDataFromMobile = fetchDataFromMobile;
+            _preferencesService = preferencesService;
+        }
+
+        /// <summary>
+        /// True only when the customer lookup succeeds and UpdateModel confirms the stored token.
+        /// Any exception is logged and gives false.
+        /// </summary>
+        public bool AutoLogin(string guid, User fetchDataFromPhone)
+        {
+            try
+            {
+                HttpResponseMessage response = _genericService.FetchCustomer(guid);
+                if (response.IsSuccessStatusCode)
+                {
+                    var customer = response.Content.ReadAsStringAsync().Result;
+                    var customers = JsonConvert.DeserializeObject<Customer>(customer);
+                    if (customers != null)
+                    {
+                        // The customer's connection data is stored even when the user check later
+                        // fails, so the splash can still pick a sign-in screen.
+                        if (!string.IsNullOrEmpty(customers.Href) && !string.IsNullOrEmpty(customers.AppGUID) && !string.IsNullOrEmpty(customers.MobileAppPath))
+                        {
+                            ConnectionM.GUID = customers.AppGUID;
+                            ConnectionM.Href = customers.Href;
+                            ConnectionM.MobilePath = customers.MobileAppPath;
+                            ConnectionM.NetCore = customers.NetCore;
+                        }
+                    }
+                    // A null customer makes UpdateModel throw on its first check; the exception is
+                    // caught there and gives false.
+                    return UpdateModel(customers, fetchDataFromPhone);
+                }
+            }
+            catch (Exception ex)
+            {
+                CrashlyticsHandler.LogException(ex, "AutoLogin");
+                return false;
+            }
+            return false;
+        }
+
+        public bool UpdateModel(Customer customers, User fetchDataFromPhone)
+        {
+            try
+            {
+                // Only customers on the "alronor.Mobile.EmployeeAppV2" path with a stored ValidTo
+                // can sign in automatically.
+                if (!string.IsNullOrEmpty(customers.MobileAppPath) && customers.MobileAppPath == "alronor.Mobile.EmployeeAppV2" && fetchDataFromPhone != null && !string.IsNullOrEmpty(fetchDataFromPhone.ValidTo))
+                {
+                    // Unlike the splash check, the time part is kept, but midnight today still
+                    // counts as valid.
+                    var validDate = System.Convert.ToDateTime(fetchDataFromPhone.ValidTo);
+                    var todaysDate = System.DateTime.Now.Date;
+
+                    if (validDate >= todaysDate)
+                    {
+                        var userinfo = _fetchDataFromMobile.FetchUserInfo(customers, fetchDataFromPhone);
+
+                        if (userinfo != null)
+                        {
+                            UserInfo item = (UserInfo)userinfo;
+                            if (item.IsValid)
+                            {
+                                Alronor alronor = new Alronor();
+
+                                // Renewed token data is saved before the session is built, keeping
+                                // the JWT from the phone.
+                                _preferencesService.SaveUserInfoToken(item.Token, item.ValidTo, item.DeviceId, item.UserId, item.UserName, fetchDataFromPhone.JWTToken);
+
+                                alronor.IsSignIn = true;
+                                alronor.CustObj = customers;
+                                alronor.UserName = item.UserName;
+                                alronor.UserGUID = item.UserId;
+                                alronor.EmployeeId = item.EmployeeId;
+                                alronor.JWTToken = fetchDataFromPhone.JWTToken;
+                                ConnectionM.GUID = customers.AppGUID;
+                                ConnectionM.Href = customers.Href;
+                                ConnectionM.MobilePath = customers.MobileAppPath;
+                                ConnectionM.NetCore = customers.NetCore;
+
+                                // Customer names that contain "Talnonix" mark the session as
+                                // admin; Name must not be null.
+                                if (customers.Name.Contains("Talnonix"))
+                                {
+                                    alronor.IsAdmin = true;
+                                }
+
+                                ConnectionM.too = alronor;
+                                ConnectionM.DeviceId = item.DeviceId;
+                                ConnectionM.UserToken = item.Token;
+                                // The session is fully set only here; every earlier return leaves
+                                // ConnectionM.too unchanged.
+                                ConnectionM.AutoLogin = true;
+
+                                return true;
+                            }
+                        }
+                    }
+                }
+
+                return false;
+            }
+            catch (Exception ex)
+            {
+                CrashlyticsHandler.LogException(ex, "UpdateModel");
+                return false;
+            }
+        }
+    }
+}

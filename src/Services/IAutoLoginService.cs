@@ -1,0 +1,11 @@
+using elraLor.Services;
+
+
+namespace elraLor.Services
+{
+    public interface IAutoLoginService
+    {
+        bool AutoLogin(string guid, User fetchDataFromPhone);
+        bool UpdateModel(Customer customers, User fetchDataFromPhone);
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace elraLor.Services
+{
+    public interface ICustomerService
+    {
+        string[] loadListOfCustomer(List<Customer> g_li);
+        void setCustomerType(Customer customer, string inputGuidStr);
+    }
+}

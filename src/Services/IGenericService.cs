@@ -1,0 +1,15 @@
+using Android.Content;
+using Microsoft.Identity.Client;
+using Java.Security;
+
+namespace elraLor.Services
+{
+    public interface IGenericService
+    {
+        HttpResponseMessage FetchCustomer(string guid);
+        HttpResponseMessage FetchAllCustomers();
+        int GetMinAppVersionCodeAndriod();
+        string GetMinAppBundleVersionIOS();
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace elraLor.Services
+{
+    public interface IGetDeviceInfo
+    {
+        string GetDeviceID();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace elraLor.Services
+{
+    public interface IPrivacyPolicyService
+    {
+        Task GetPrivacyPolicyLink();
+    }
+}

@@ -1,0 +1,108 @@
+using Android.App;
+using Android.Webkit;
+using Microsoft.Maui.ApplicationModel;
+using elraLor.Helpers;
+using static System.Net.Mime.MediaTypeNames;
+
+namespace elraLor.Services
+{
+    internal class Token : IToken
+    {
+        public HttpResponseMessage SetAntiForgeryToken()
+        {
+            if (ConnectionM.NetCore != null && ConnectionM.NetCore.ToString().ToLower() == "True".ToLower())
+            {
+                try
+                {
+                    HttpClient log0ff = new HttpClient();
+                    var responseLog0ff = new HttpRequestMessage(HttpMethod.Get, String.Format("{0}/{1}/Account/LogOff", ConnectionM.Href, ConnectionM.MobilePath));
+                    var task0 = log0ff.SendAsync(responseLog0ff).GetAwaiter();
+                    var response0 = task0.GetResult();
+                }
+                catch (Exception)
+                {
+                    //Unable to log out
+                }
+
+                try
+                {
+                    var loginURL = new Uri(String.Format("{0}/{1}/account/LoginToken", ConnectionM.Href, ConnectionM.MobilePath));
+                    HttpClient client = new HttpClient(new HttpClientHandler()
+                    {
+                        CookieContainer = new System.Net.CookieContainer()
+                    });
+                    var task = client.GetAsync(loginURL).GetAwaiter();
+                    var responseMail = task.GetResult();
+
+                    if (responseMail.IsSuccessStatusCode)
+                    {
+                        responseMail.Headers.TryGetValues("Set-Cookie", out var cookies);
+                        var antiForgeryCookie = cookies?.FirstOrDefault(cookie => cookie.StartsWith(".AspNetCore.Antiforgery.", StringComparison.OrdinalIgnoreCase));
+                        if (!string.IsNullOrEmpty(antiForgeryCookie))
+                        {
+                            if (antiForgeryCookie.Contains(";"))
+                            {
+                                var allCookies = antiForgeryCookie.Split(";");
+                                foreach (var cookie in allCookies)
+                                {
+                                    if (cookie.Contains(".AspNetCore.Antiforgery."))
+                                    {
+                                        ConnectionM.AntiForgeryCookie = cookie;
+                                    }
+                                }
+                                
+                            }
+                            else
+                            {
+                                ConnectionM.AntiForgeryCookie = antiForgeryCookie;
+                            }
+                        }
+
+                        var bodyResponse = responseMail.Content.ReadAsStringAsync().GetAwaiter();
+                        var regex = new System.Text.RegularExpressions.Regex("<input[^>]+name\\s*=\\s*[\"']?\\s*__RequestVerificationToken\\s*[\"']?[^>]+value\\s*=\\s*[\"']?([^'\"]*)[\"']?[^>]*>");
+                        var match = regex.Match(bodyResponse.GetResult());
+
+                        if (match.Success && match.Groups.Count > 0)
+                        {
+                            ConnectionM.VerificationToken = match.Groups[1].Value;
+                        }
+                    }
+                    else
+                    {
+                        ConnectionM.AntiForgeryCookie = "";
+                    }
+                    return responseMail;
+                }
+                catch (Exception tokenException)
+                {
+                    new ArgumentException("SetAntiForgeryToken felrad = SetAntiForgeryToken felrad ");
+                    CrashlyticsHandler.LogException(tokenException, "SetAntiForgeryToken GetAsync");
+                    return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+                }
+            }
+            else
+            {
+                ConnectionM.AntiForgeryCookie = "";
+                ConnectionM.VerificationToken = "";
+                var response = new HttpResponseMessage(System.Net.HttpStatusCode.OK);
+                response.Content = new StringContent("Your message here");
+                return response;
+            }
+        }
+        public void saveTokenAlronor(string token, string userGUID)
+        {
+            var serviceUrlAddMember = ConnectionM.Href + "/alronor.Mobile.Services/api/LogU?deviceType=" + "AndroidFirebase" + "&tokenStr=" + token + "&uG=" + userGUID;
+            var client = HttpClientHelper.GetClient();
+            if (ConnectionM.too.JWTToken != null)
+            {
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.too.JWTToken);
+            }
+            var response = client.GetAsync(serviceUrlAddMember).GetAwaiter().GetResult();
+            if (response.IsSuccessStatusCode)
+            {
+                var content = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            }
+        }
+
+    }
+}

@@ -1,0 +1,156 @@
+using Android.OS;
+using Newtonsoft.Json;
+using elraLor.Helpers;
+using static Java.Util.Jar.Attributes;
+
+namespace elraLor.Services
+{
+    internal class UserService : IUserService
+    {
+        IPreferencesService _preferencesService;
+        IGetDeviceInfo _getDeviceInfo;
+        IToken _token;
+
+        public UserService(IPreferencesService preferencesService, IGetDeviceInfo getDeviceInfo, IToken token)
+        {
+            _preferencesService = preferencesService;
+            _getDeviceInfo = getDeviceInfo;
+            _token = token;
+        }
+
+        public bool checkUser(string userName, string password, Customer _cust, bool isAdmin, bool useSSO = false)
+        {
+            var isValid = true;
+            HttpResponseMessage response = GetUser(userName, password, useSSO);
+            var status = "FPM checkUser response" + response.StatusCode.ToString();
+            ConnectionM.too.IsAdmin = isAdmin;
+
+            if (response.IsSuccessStatusCode)
+            {
+                UserInfo _user = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+                if (_user != null && _user.IsValid)
+                {
+                    Customer tempCustomer = null;
+                    if (ConnectionM.too.IsAdmin)
+                    {
+                        tempCustomer = _cust;
+                    }
+                    else
+                    {
+                        tempCustomer = ConnectionM.too.CustObj;
+                    }
+                    ConnectionM.too = new Alronor { IsSignIn = true, CustObj = tempCustomer, getPass = password, UserName = _user.UserName, UserGUID = _user.GUID, EmployeeId = _user.EmployeeId, IsAdmin = ConnectionM.too.IsAdmin, JWTToken = _user.JWTToken };
+                    //Save alronor object UserName, IsAdmin, EmployeeId, GUID
+                    _preferencesService.SaveAlroNorObject(userName, isAdmin, ConnectionM.too.EmployeeId, _user.GUID);
+                }
+                else
+                {
+                    isValid = false;
+                }
+            }
+            else
+            {
+                isValid = false;
+            }
+            
+            return isValid;
+        }
+
+        public void RememberMe()
+        {
+            //Post the user to get a mobile token and save it in preferences.
+            PostUser(ConnectionM.too.UserName);
+
+            //Get from preferences
+            var retVal_list = _preferencesService.RetrieveUserTokenLogin();
+
+            ConnectionM.too.IsSignIn = true;
+            if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.Token))
+            {
+                ConnectionM.DeviceId = retVal_list.DeviceId;
+                ConnectionM.UserToken = retVal_list.Token;
+                ConnectionM.AutoLogin = true;
+            }
+            else
+            {
+                ConnectionM.AutoLogin = false;
+            }
+
+            if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.UserName))
+            {
+                ConnectionM.too.UserName = retVal_list.UserName;
+            }
+        }
+
+        public User PostUser(string userName)
+        {
+            var userInfo = new User();
+            var placeHolder = "GetDeviceId";
+            var DeviceId = _getDeviceInfo.GetDeviceID();
+
+            placeHolder = "_dbConnection";
+            var url = new Uri(String.Format("{0}/{1}/Account/CreateMobileToken?uS={2}&dId={3}&delete={4}", ConnectionM.Href, ConnectionM.MobilePath, userName, DeviceId, false));
+            placeHolder = "_dbConnection";
+
+            var responseToken = new HttpRequestMessage(HttpMethod.Post, url);
+
+            var result = _token.SetAntiForgeryToken();
+
+            HttpClient client = new HttpClient(new HttpClientHandler()
+            {
+                CookieContainer = new System.Net.CookieContainer()
+            });
+
+            try
+            {
+                client.DefaultRequestHeaders.Clear();
+                if (!string.IsNullOrEmpty(ConnectionM.VerificationToken))
+                {
+                    client.DefaultRequestHeaders.Add("__RequestVerificationToken", ConnectionM.VerificationToken);
+                }
+                if (!string.IsNullOrEmpty(ConnectionM.AntiForgeryCookie))
+                {
+                    client.DefaultRequestHeaders.Add("Cookie", ConnectionM.AntiForgeryCookie);
+                }
+                var task = client.SendAsync(responseToken);
+                var response = task.GetAwaiter().GetResult();
+                if (response.IsSuccessStatusCode)
+                {
+                    placeHolder = nameof(response.Content.ReadAsStringAsync);
+                    var content = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                    placeHolder = nameof(JsonConvert.DeserializeObject) + "<" + nameof(User) + ">(content)";
+                    userInfo = JsonConvert.DeserializeObject<User>(content);
+
+                    placeHolder = nameof(_preferencesService.SaveUserInfoToken);
+                    _preferencesService.SaveUserInfoToken(userInfo.Token, userInfo.ValidTo, userInfo.DeviceId, userInfo.UserId, userName, ConnectionM.too.JWTToken);
+                }
+                return userInfo;
+            }
+            catch (Exception ex)
+            {
+                _ = new ArgumentException("Browser.OnCreate PostUser felrad = " + placeHolder, "Browser.OnCreate felrad " + placeHolder + " " + ex.InnerException);
+                CrashlyticsHandler.LogException(ex, placeHolder);
+                return new User();
+            }
+        }
+
+        private HttpResponseMessage GetUser(string userName, string password, bool useSSO = false)
+        {
+            try
+            {
+                var URLReq = useSSO ? ConnectionM.Href + "/alronor.Mobile.Services/api/Uc/useSSO?uS=" + Uri.EscapeDataString(password) + "&uU=" + Uri.EscapeDataString(userName) + "&uG=" + ConnectionM.GUID + "&sso=" + useSSO.ToString() :
+                                                ConnectionM.Href + "/alronor.Mobile.Services/api/Uc?uS=" + Uri.EscapeDataString(password) + "&uU=" + Uri.EscapeDataString(userName) + "&uG=" + ConnectionM.GUID;
+
+                var client = HttpClientHelper.GetClient();
+                var response = client.GetAsync(URLReq).GetAwaiter().GetResult();
+                var status = "FPM checkUser response" + response.StatusCode.ToString();
+                return response;
+            }
+            catch (Exception ex)
+            {
+                CrashlyticsHandler.LogException(ex, "GetUser");
+                return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
+            }
+        }
+    }
+}
