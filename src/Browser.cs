@@ -22,7 +22,6 @@ using Newtonsoft.Json;
 using Android.Graphics;
 using Android.Gms.Extensions;
 using Android.Graphics.Drawables;
-using elraLor.Models;
 using elraLor.Service;
 namespace elraLor
 {

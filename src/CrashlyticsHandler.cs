@@ -1,5 +1,5 @@
 using Firebase.Crashlytics;
-using Java.Lang;
+using Throwable = Java.Lang.Throwable;
 
 
 namespace elraLor;
