@@ -9,6 +9,9 @@ namespace elraLor.Services
 {
     class GenericService : IGenericService
     {
+        // The setting GENERIC_SERVICE_URL points the generic service at another address.
+        static string Address => Environment.GetEnvironmentVariable("GENERIC_SERVICE_URL") ?? "https://apps.example";
+
         /// <summary>
         /// Network errors become a 500 response, so callers only need to check IsSuccessStatusCode.
         /// </summary>
@@ -17,7 +20,7 @@ namespace elraLor.Services
             try
             {
                 // The guid is added to the query unescaped.
-                var addr = new System.Uri("https://apps.example/alronor.Mobile.GenericService/api/Customers?guid=" + guid + "&AppVersion=3");
+                var addr = new System.Uri(Address + "/alronor.Mobile.GenericService/api/Customers?guid=" + guid + "&AppVersion=3");
                 var client = HttpClientHelper.GetClient();
 
                 return client.GetAsync(addr).GetAwaiter().GetResult();
@@ -33,7 +36,7 @@ namespace elraLor.Services
         {
             try
             {
-                var addr = new System.Uri("https://apps.example/alronor.Mobile.GenericService/api/Cust?guid=YOUR_CUSTOMER_LIST_GUID");
+                var addr = new System.Uri(Address + "/alronor.Mobile.GenericService/api/Cust?guid=YOUR_CUSTOMER_LIST_GUID");
                 var client = HttpClientHelper.GetClient();
 
                 return client.GetAsync(addr).GetAwaiter().GetResult();
@@ -52,7 +55,7 @@ namespace elraLor.Services
         {
             try
             {
-                var addr = new System.Uri("https://apps.example/alronor.Mobile.GenericService/api/MobileAppVersion?guid=YOUR_APP_VERSION_GUID");
+                var addr = new System.Uri(Address + "/alronor.Mobile.GenericService/api/MobileAppVersion?guid=YOUR_APP_VERSION_GUID");
                 var client = HttpClientHelper.GetClient();
 
                 var response = client.GetAsync(addr).GetAwaiter().GetResult();
@@ -82,7 +85,7 @@ namespace elraLor.Services
         /// </summary>
         public string GetMinAppBundleVersionIOS()
         {
-            var addr = new System.Uri("https://apps.example/alronor.Mobile.GenericService/api/MobileAppVersion?guid=YOUR_APP_VERSION_GUID");
+            var addr = new System.Uri(Address + "/alronor.Mobile.GenericService/api/MobileAppVersion?guid=YOUR_APP_VERSION_GUID");
             var client = new HttpClient();
 
             var response = client.GetAsync(addr).GetAwaiter().GetResult();
