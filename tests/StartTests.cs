@@ -29,4 +29,67 @@ public class StartTests
         phone.EnterCode("");
         Assert.Contains("valLabel TextView \"Unknown customer code\"", phone.Screen);
     }
+
+    [Fact]
+    public void OfflineTheConnectionDialogShows()
+    {
+        using var phone = new TestPhone();
+        phone.Device.Online = false;
+        phone.EnterCode("demo-employee");
+        Assert.Contains("dialog \"No internet connection\"", phone.Screen);
+        phone.Device.Tap("OK");
+        Assert.DoesNotContain("dialog", phone.Screen);
+    }
+
+    [Fact]
+    public void AServerMinimumAboveTheAppVersionOpensTheStore()
+    {
+        using var phone = new TestPhone(start: false);
+        phone.Server.Data.AndroidVersionMin = 31;
+        phone.Restart();
+        Assert.Contains("Opened: android.intent.action.VIEW market://details?id=com.companyname.elralor", phone.Screen);
+    }
+
+    [Fact]
+    public void AKnownCodeOpensTheSignInAndAnUnknownOneShowsTheError()
+    {
+        using var phone = new TestPhone();
+        phone.EnterCode("no-such-customer");
+        Assert.Contains("valLabel", phone.Screen);
+        phone.EnterCode("demo-employee");
+        Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
+        Assert.Contains("txtUser", phone.Screen);
+    }
+
+    [Fact]
+    public void ASavedCodeIsCheckedAtTheNextStartAndDroppedWhenUnknown()
+    {
+        using var phone = new TestPhone();
+        phone.EnterCode("demo-classic");
+        phone.Restart();
+        Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
+        phone.Server.Data.Customers.RemoveAll(c => c.AppGUID == "demo-classic");
+        phone.Restart();
+        Assert.StartsWith("[MainActivity]", phone.Screen);
+        Assert.Contains("txtPass EditText \"\"", phone.Screen);
+        phone.Restart();
+        Assert.StartsWith("[MainActivity]", phone.Screen);
+    }
+
+    [Fact]
+    public void ALinkWithACampaignFillsInTheCodeAndChecksIt()
+    {
+        using var phone = new TestPhone();
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/?link=https%3A%2F%2Fopenapp.example%2Fstart&utm_source=mail&utm_campaign=demo-employee");
+        Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
+    }
+
+    [Fact]
+    public void ALinkThatIsNoDynamicLinkLeavesItsStepInTheCrashLog()
+    {
+        using var phone = new TestPhone();
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/welcome");
+        Assert.StartsWith("The app has stopped", phone.Screen);
+        Assert.Contains(phone.Device.Log, l => l.Contains("MainActivity.OnCreate felrad = FirebaseDynamicLinks.Instance"));
+    }
 }

@@ -229,7 +229,7 @@ namespace StandIn.Server
                 var file = r.Form.Files["file"];
                 return Page($"Uploaded {file.FileName} ({file.Length} bytes)", $"<a href=\"/{path}/Home/Index\">Home</a>");
             }).DisableAntiforgery();
-            web.MapGet("/Login/Restore", (string path, string mobilePath) =>
+            app.MapGet("/Login/Restore", (string mobilePath) =>
                 Page("Restore password", $"<p>A link to choose a new password is sent to your e-mail.</p><a href=\"{WebUtility.HtmlEncode(mobilePath)}/Account/Login\">Back to sign-in</a>"));
         }
     }
