@@ -219,6 +219,8 @@ namespace elraLor
                         {
                             talnonixError = "web.LoadUrl3";
                             web.LoadUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp?userN=" + ConnectionM.too.UserName + "&userP=" + ConnectionM.too.getPass, startHeaders);
+                            _web = web;
+                            startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Home/Index";
                         }
 
                         talnonixError = "B11";
@@ -482,6 +484,7 @@ namespace elraLor
 
                     }
 
+                    pclient.PostAsync(ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar", new StringContent(JsonConvert.SerializeObject(calendarInfo), System.Text.Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
                     var eventText = StringExtension.TT(Resource.String.added_to_calendar);
                     DialogHandler.ShowPushDialog(c, "AlroNor", eventText);
 
@@ -706,6 +709,10 @@ namespace elraLor
                     {
                         ActivityCompat.RequestPermissions(_activity, new String[] { Android.Manifest.Permission.WriteCalendar, Android.Manifest.Permission.ReadCalendar }, CalendarRequestCode);
 
+                    }
+                    else
+                    {
+                        browser.InitAddEvent(view, _context);
                     }
                     return true;
                 }

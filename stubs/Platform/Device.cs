@@ -44,6 +44,7 @@ namespace StandIn
         public bool Online { get; set; } = true;
         public string Stopped { get; private set; }
         readonly Assembly _app;
+        static Dictionary<FieldInfo, object> s_initialStatics;
         readonly Dictionary<string, SharedPreferences> _prefs = new();
         readonly List<Prompt> _prompts = new();
         record Prompt(string Kind, string Text, Action<string> Answer);
@@ -97,12 +98,10 @@ namespace StandIn
         // Firebase hands a new token to the app's messaging service.
         void StartProcess()
         {
-            foreach (var type in _app.GetTypes().Where(t => !t.IsGenericTypeDefinition && !t.Name.StartsWith('<')))
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
-                    field.SetValue(null, null);
-                type.TypeInitializer?.Invoke(null, null);
-            }
+            s_initialStatics ??= _app.GetTypes().Where(t => !t.IsGenericTypeDefinition)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+            foreach (var (field, value) in s_initialStatics) field.SetValue(null, value);
             Stopped = null;
             Essentials.Install();
             var application = _app.GetTypes().Single(t => t.IsDefined(typeof(ApplicationAttribute)));
@@ -243,9 +242,24 @@ namespace StandIn
         View View(string id) => Top?.FindViewById(Resources.Id(id)) ?? throw new ArgumentException("No view " + id + " on this screen");
         WebView Page => Top?.Window.DecorView.All().OfType<WebView>().FirstOrDefault() ?? throw new ArgumentException("No web page on this screen");
 
-        public void Type(string id, string text) => Do(() => ((TextView)View(id)).Text = text);
-        public void Done(string id) => Do(() => ((TextView)View(id)).OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
-        public void Pick(string id, int position) => Do(() => ((Spinner)View(id)).SetSelection(position));
+        public void Type(string id, string text)
+        {
+            var view = (TextView)View(id);
+            Do(() => view.Text = text);
+        }
+
+        public void Done(string id)
+        {
+            var view = (TextView)View(id);
+            Do(() => view.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+        }
+
+        public void Pick(string id, int position)
+        {
+            var spinner = (Spinner)View(id);
+            if (position < 0 || position >= spinner.Adapter?.Items.Count) throw new ArgumentException("No item " + position);
+            Do(() => spinner.SetSelection(position));
+        }
         public void Back() => Do(() =>
         {
             var dialog = Top?.Dialogs.LastOrDefault();
@@ -257,18 +271,27 @@ namespace StandIn
         });
 
         // A dialog's button, else a view by its id, else a link on the page by its text.
-        public void Tap(string target) => Do(() =>
+        public void Tap(string target)
         {
             var dialog = Top?.Dialogs.LastOrDefault();
             var button = dialog?.Buttons.FirstOrDefault(b => b.Text == target);
-            if (button?.Text != null)
+            if (button?.Text != null) Do(() =>
             {
                 Top.Dialogs.Remove(dialog);
                 button.Value.Handler?.Invoke(dialog, new DialogClickEventArgs());
+            });
+            else if (Resources.Id(target) != 0)
+            {
+                var view = View(target);
+                Do(() => view.PerformClick());
             }
-            else if (Resources.Id(target) != 0) View(target).PerformClick();
-            else Page.TapLink(Page.Links.First(l => l.Text == target).Href);
-        });
+            else
+            {
+                var page = Page;
+                var link = page.Links.FirstOrDefault(l => l.Text == target).Href ?? throw new ArgumentException("Nothing to tap called " + target);
+                Do(() => page.TapLink(link));
+            }
+        }
 
         public void Background() => Do(() =>
         {
@@ -302,8 +325,17 @@ namespace StandIn
             StartActivity(notification.ContentIntent.Intent, null);
         });
 
-        public void CallJavascript(string method) => Do(() => Page.CallJavascript("android", method));
-        public void ChooseFile() => Do(() => Page.ChooseFile());
+        public void CallJavascript(string method)
+        {
+            var page = Page;
+            Do(() => page.CallJavascript("android", method));
+        }
+
+        public void ChooseFile()
+        {
+            var page = Page;
+            Do(() => page.ChooseFile());
+        }
         public void Answer(string kind, string answer) => Do(() =>
         {
             var prompt = _prompts.FirstOrDefault() ?? throw new ArgumentException("Nothing asks");
