@@ -275,6 +275,7 @@ namespace elraLor
                             StartActivity(intent);
                             progress.hide();
                             Finish();
+                            return;
                         }
 
                         _customerService.setCustomerType(customerM, inputGuidStr);

@@ -116,4 +116,14 @@ public class SignInTests
         phone.Device.Tap("PrivacyPolicyLink");
         Assert.Contains("Opened: browser https://www.company.example/viktigt/integritetspolicy", phone.Screen);
     }
+
+    [Fact]
+    public void AKnownCodeWithARememberedTokenOpensThePortal()
+    {
+        using var phone = new TestPhone();
+        phone.SignIn("demo-employee", "anna", "secret1", remember: true);
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/?utm_campaign=demo-employee");
+        Assert.Contains("page \"Home - Anna Berg\"", phone.Screen);
+        Assert.Contains("/Account/LoginApp2?uS=anna", phone.Screen);
+    }
 }

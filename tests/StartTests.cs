@@ -39,6 +39,10 @@ public class StartTests
         Assert.Contains("dialog \"No internet connection\"", phone.Screen);
         phone.Device.Tap("OK");
         Assert.DoesNotContain("dialog", phone.Screen);
+        phone.Device.Online = true;
+        phone.EnterCode("demo-employee");
+        phone.Restart(online: false);
+        Assert.Contains("dialog \"No internet connection\"", phone.Screen);
     }
 
     [Fact]

@@ -20,7 +20,7 @@ public sealed class TestPhone : IDisposable
         if (start) Restart();
     }
 
-    public void Restart() => Device = Device.Start(_storage, typeof(MainApplication).Assembly);
+    public void Restart(bool online = true) => Device = Device.Start(_storage, typeof(MainApplication).Assembly, online);
 
     public void EnterCode(string code)
     {

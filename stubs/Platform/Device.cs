@@ -76,9 +76,9 @@ namespace StandIn
         }
 
         // Turns the phone on with its storage folder and starts the app, as the launcher does.
-        public static Device Start(string storage, Assembly app)
+        public static Device Start(string storage, Assembly app, bool online = true)
         {
-            Current = new Device(storage, app);
+            Current = new Device(storage, app) { Online = online };
             Current.Launch();
             return Current;
         }
