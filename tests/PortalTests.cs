@@ -70,7 +70,7 @@ public class PortalTests
         using var phone = SignedIn();
         phone.Device.Tap("Add my shifts to the calendar");
         phone.Device.Answer("permission", "allow");
-        Assert.Contains("dialog \"AlroNor\": Your shifts are now in the calendar.", phone.Screen);
+        Assert.Contains("dialog (Icon) \"AlroNor\": Your shifts are now in the calendar.", phone.Screen);
         phone.Device.Tap("OK");
         Assert.Equal(["Store North", "Store Harbour"], phone.Device.Calendar.Select(e => (string)e["title"]));
         var shift = phone.Server.Data.Actions[1];
@@ -92,7 +92,7 @@ public class PortalTests
         using var phone = SignedIn();
         phone.Device.Tap("Add my shifts to the calendar");
         phone.Device.Answer("permission", "deny");
-        Assert.Contains("dialog \"Permission needed\"", phone.Screen);
+        Assert.Contains("dialog (Icon) \"Permission needed\"", phone.Screen);
         Assert.Empty(phone.Device.Calendar);
     }
 

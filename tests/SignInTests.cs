@@ -25,7 +25,7 @@ public class SignInTests
         phone.Device.Type("txtPass", "secret1");
         phone.Device.Tap("button1");
         Assert.Contains("[FirstPageMultiSignIn]", phone.Screen);
-        Assert.Contains("dialog \"No internet connection\"", phone.Screen);
+        Assert.Contains("dialog (Icon) \"No internet connection\"", phone.Screen);
     }
 
     [Fact]
@@ -81,7 +81,7 @@ public class SignInTests
         using var phone = new TestPhone();
         phone.EnterCode("demo-employee");
         phone.Device.Tap("goBackToGuid");
-        Assert.Contains("dialog \"Change customer\": Do you want to enter another customer code? [OK] [Cancel]", phone.Screen);
+        Assert.Contains("dialog (Icon) \"Change customer\": Do you want to enter another customer code? [OK] [Cancel]", phone.Screen);
         phone.Device.Tap("Cancel");
         Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
         Assert.DoesNotContain("dialog", phone.Screen);

@@ -36,13 +36,13 @@ public class StartTests
         using var phone = new TestPhone();
         phone.Device.Online = false;
         phone.EnterCode("demo-employee");
-        Assert.Contains("dialog \"No internet connection\"", phone.Screen);
+        Assert.Contains("dialog (Icon) \"No internet connection\"", phone.Screen);
         phone.Device.Tap("OK");
         Assert.DoesNotContain("dialog", phone.Screen);
         phone.Device.Online = true;
         phone.EnterCode("demo-employee");
         phone.Restart(online: false);
-        Assert.Contains("dialog \"No internet connection\"", phone.Screen);
+        Assert.Contains("dialog (Icon) \"No internet connection\"", phone.Screen);
     }
 
     [Fact]

@@ -102,7 +102,7 @@ namespace Android.App
 
     public class AlertDialog : Java.Lang.Object
     {
-        internal string Title, Message;
+        internal string Title, Message, Icon;
         internal bool Cancelable;
         internal readonly List<(string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new();
 
@@ -113,7 +113,7 @@ namespace Android.App
             public Builder(Context context) { _context = context; }
             public Builder(Context context, int themeResId) : this(context) { }
             static string Text(int resId) => Device.Current.Resources.GetString(resId);
-            public Builder SetIcon(int resId) => this;
+            public Builder SetIcon(int resId) { _dialog.Icon = Device.Current.Resources.Name(resId); return this; }
             public Builder SetTitle(string title) { _dialog.Title = title; return this; }
             public Builder SetTitle(int resId) => SetTitle(Text(resId));
             public Builder SetMessage(string message) { _dialog.Message = message; return this; }

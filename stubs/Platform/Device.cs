@@ -376,7 +376,7 @@ namespace StandIn
                     }
                 }
                 foreach (var dialog in Top.Dialogs)
-                    s.AppendLine($"  dialog \"{dialog.Title}\": {dialog.Message} " + string.Join(" ", dialog.Buttons.Select(b => "[" + b.Text + "]")));
+                    s.AppendLine($"  dialog ({dialog.Icon}) \"{dialog.Title}\": {dialog.Message} " + string.Join(" ", dialog.Buttons.Select(b => "[" + b.Text + "]")));
             }
             foreach (var prompt in _prompts.Take(1)) s.AppendLine("Phone asks: " + prompt.Text);
             foreach (var (n, i) in Notifications.Values.Select((n, i) => (n, i + 1))) s.AppendLine($"Notification {i}: {n.Title}: {n.Text}");
