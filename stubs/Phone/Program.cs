@@ -38,7 +38,7 @@ for (string line; (line = Console.ReadLine()) != null;)
             case "file": phone.Answer("chooser", rest); break;
             case "camera": phone.Answer("chooser", "camera"); break;
             case "signin": phone.Answer("signin", rest); break;
-            case "cancel": phone.Answer(phone.Screen().Contains("Sign in with") ? "signin" : "chooser", "cancel"); break;
+            case "cancel": phone.Back(); break;
             case "calendar":
                 foreach (var e in phone.Calendar) Console.WriteLine($"event {e["_id"]}: {e.GetValueOrDefault("title")} {DateTimeOffset.FromUnixTimeMilliseconds((long)e["dtstart"]).LocalDateTime:g} - {DateTimeOffset.FromUnixTimeMilliseconds((long)e["dtend"]).LocalDateTime:t}");
                 break;

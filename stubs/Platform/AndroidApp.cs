@@ -80,15 +80,32 @@ namespace Android.App
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
         public virtual void OnBackPressed() => Finish();
 
+        // Each step runs once for each state change, as the system calls them.
+        bool _started, _resumed, _stopped;
         internal void Create() => OnCreate(null);
-        internal void Start(bool restart)
+        internal void Start()
         {
-            if (restart) OnRestart();
+            if (_started) return;
+            _started = true;
+            if (_stopped) OnRestart();
             OnStart();
         }
-        internal void Resume() => OnResume();
-        internal void Pause() => OnPause();
-        internal void Stop() => OnStop();
+        internal void Resume()
+        {
+            if (!_resumed) OnResume();
+            _resumed = true;
+        }
+        internal void Pause()
+        {
+            if (_resumed) OnPause();
+            _resumed = false;
+        }
+        internal void Stop()
+        {
+            if (_started) OnStop();
+            _started = false;
+            _stopped = true;
+        }
         internal void Destroy() => OnDestroy();
         internal void ActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 

@@ -170,7 +170,7 @@ namespace StandIn
             activity.RequestCode = requestCode;
             Stack.Add(activity);
             activity.Create();
-            activity.Start(false);
+            activity.Start();
             activity.Resume();
             if (below == null || !Stack.Contains(below)) return;
             below.Stop();
@@ -193,7 +193,7 @@ namespace StandIn
             }
             activity.Pause();
             Stack.Remove(activity);
-            Top?.Start(true);
+            Top?.Start();
             Top?.Resume();
             activity.Stop();
             Remove(activity);
@@ -260,7 +260,14 @@ namespace StandIn
             if (position < 0 || position >= spinner.Adapter?.Items.Count) throw new ArgumentException("No item " + position);
             Do(() => spinner.SetSelection(position));
         }
-        public void Back() => Do(() =>
+        // Back at a prompt turns it down, as it does on the dialog or screen that asks.
+        public void Back()
+        {
+            if (_prompts.FirstOrDefault() is { } prompt) Answer(prompt.Kind, prompt.Kind == "permission" ? "deny" : "cancel");
+            else Do(BackKey);
+        }
+
+        void BackKey()
         {
             var dialog = Top?.Dialogs.LastOrDefault();
             if (dialog != null)
@@ -268,7 +275,7 @@ namespace StandIn
                 if (dialog.Cancelable) Top.Dialogs.Remove(dialog);
             }
             else if (Top != null && !Top.OnKeyDown(Keycode.Back, new KeyEvent())) Top.OnBackPressed();
-        });
+        }
 
         // A dialog's button, else a view by its id, else a link on the page by its text.
         public void Tap(string target)
@@ -301,7 +308,7 @@ namespace StandIn
 
         public void Foreground() => Do(() =>
         {
-            Top?.Start(true);
+            Top?.Start();
             Top?.Resume();
         });
 
