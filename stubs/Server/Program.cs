@@ -222,7 +222,8 @@ namespace StandIn.Server
                 var u = UserNamed(claims[0]);
                 return Home(http, path, claims.Length == 2 && u != null && CustomerOf(u).SSO?.clientId == claims[1] ? u : null);
             });
-            web.MapGet("/Home/Index", (string path, HttpRequest r) => Session(r) is { } u ? HomePage(path, u) : Page("Not signed in"));
+            web.MapGet("/Home/Index", (string path, HttpRequest r) =>
+                Session(r) is not { } u ? Page("Not signed in") : AntiforgeryOk(r, u) ? HomePage(path, u) : Page("Antiforgery check failed"));
             web.MapPost("/Home/Upload", (string path, HttpRequest r) =>
             {
                 if (Session(r) is null) return Page("Not signed in");
