@@ -24,6 +24,12 @@ public class PushAndSsoTests
     {
         using var phone = new TestPhone();
         phone.EnterCode("demo-employee");
+        phone.Device.Push("Before any sign-in", Data);
+        Assert.DoesNotContain("Notification", phone.Screen);
+        phone.Device.Type("txtUser", "anna");
+        phone.Device.Type("txtPass", "secret1");
+        phone.Device.Tap("button1");
+        phone.Device.Tap("Sign out");
         phone.Device.Push(null, new Dictionary<string, string> { ["ObneTiaessage"] = "Welcome" });
         Assert.Contains("Notification 1: Alronor: ", phone.Screen);
         phone.Device.TapNotification(1);

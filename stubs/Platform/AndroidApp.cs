@@ -149,7 +149,7 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
-        internal string Title, Text;
+        internal string ChannelId, Title, Text;
         internal bool AutoCancel;
         internal PendingIntent ContentIntent;
     }
@@ -165,8 +165,17 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
-        public void CreateNotificationChannel(NotificationChannel channel) => Device.Current.Channels.Add(channel.Id);
-        public void Notify(int id, Notification notification) => Device.Current.Notifications[id] = notification;
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+            Device.Current.Channels.Add(channel.Id);
+            Device.Current.Save("channels", Device.Current.Channels);
+        }
+
+        // As on Android 8 and later, a notification shows only on a channel that the app created.
+        public void Notify(int id, Notification notification)
+        {
+            if (Device.Current.Channels.Contains(notification.ChannelId)) Device.Current.Notifications[id] = notification;
+        }
     }
 
     [Flags]

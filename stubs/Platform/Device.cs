@@ -33,7 +33,7 @@ namespace StandIn
         public Activity Top => Stack.LastOrDefault();
         public List<string> Opened { get; } = new();
         public List<string> Log { get; } = new();
-        public List<string> Channels { get; } = new();
+        public HashSet<string> Channels { get; }
         public Dictionary<int, Notification> Notifications { get; } = new();
         public HashSet<string> Granted { get; }
         public List<Dictionary<string, object>> Calendar { get; }
@@ -66,6 +66,7 @@ namespace StandIn
             Packages.VersionCode = (int)manifest.Attribute(android + "versionCode");
             FileProviderAuthority = (string)manifest.Descendants("provider").Single().Attribute(android + "authorities");
             Granted = Load<HashSet<string>>("permissions");
+            Channels = Load<HashSet<string>>("channels");
             Accounts = Load<Dictionary<string, List<string>>>("accounts");
             Calendar = Load<List<Dictionary<string, JsonElement>>>("calendar")
                 .Select(e => e.ToDictionary(v => v.Key, v => v.Value.ValueKind == JsonValueKind.Number ? (object)v.Value.GetInt64() : v.Value.GetString())).ToList();

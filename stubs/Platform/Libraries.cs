@@ -18,7 +18,7 @@ namespace AndroidX.Core.App
         public class Builder : Java.Lang.Object
         {
             readonly Notification _notification = new();
-            public Builder(Context context, string channelId) { }
+            public Builder(Context context, string channelId) { _notification.ChannelId = channelId; }
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentTitle(string title) { _notification.Title = title; return this; }
             public Builder SetContentText(string text) { _notification.Text = text; return this; }
