@@ -61,8 +61,6 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         internal readonly List<AlertDialog> Dialogs = new();
-        internal Activity ResultTo;
-        internal int RequestCode;
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
         public ActionBar ActionBar => null;

@@ -144,7 +144,7 @@ namespace StandIn
         public void StartActivity(Intent intent, Activity from, int requestCode = -1)
         {
             var type = intent.Component ?? Handler(intent);
-            if (type != null) Ui.Post(() => Open(type, intent, from, requestCode));
+            if (type != null) Ui.Post(() => Open(type, intent));
             else if (intent.Action == Intent.ActionChooser && requestCode >= 0) AskFile(from, requestCode, intent);
             else Opened.Add(intent.ToString());
         }
@@ -153,7 +153,7 @@ namespace StandIn
             f.Actions.Contains(intent.Action) && f.DataSchemes?.Contains(intent.Data.Scheme) == true && f.DataHost == intent.Data.Host
             && intent.Data.Path.StartsWith(f.DataPathPrefix ?? "")));
 
-        void Open(Type type, Intent intent, Activity from, int requestCode)
+        void Open(Type type, Intent intent)
         {
             if (Stopped != null) return;
             var index = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? Stack.FindLastIndex(a => a.GetType() == type) : -1;
@@ -167,8 +167,6 @@ namespace StandIn
             below?.Pause();
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
-            activity.ResultTo = requestCode >= 0 ? from : null;
-            activity.RequestCode = requestCode;
             Stack.Add(activity);
             activity.Create();
             activity.Start();
@@ -261,6 +259,7 @@ namespace StandIn
             if (position < 0 || position >= spinner.Adapter?.Items.Count) throw new ArgumentException("No item " + position);
             Do(() => spinner.SetSelection(position));
         }
+
         // Back at a prompt turns it down, as it does on the dialog or screen that asks.
         public void Back()
         {
@@ -325,13 +324,17 @@ namespace StandIn
             ((Firebase.Messaging.FirebaseMessagingService)Service(MessagingEvent)).OnMessageReceived(new Firebase.Messaging.RemoteMessage(body, data));
         });
 
-        public void TapNotification(int number) => Do(() =>
+        public void TapNotification(int number)
         {
-            var (id, notification) = Notifications.ElementAt(number - 1);
-            if (notification.AutoCancel) Notifications.Remove(id);
-            EnsureProcess();
-            StartActivity(notification.ContentIntent.Intent, null);
-        });
+            var (id, notification) = Notifications.ElementAtOrDefault(number - 1);
+            if (notification == null) throw new ArgumentException("No notification " + number);
+            Do(() =>
+            {
+                if (notification.AutoCancel) Notifications.Remove(id);
+                EnsureProcess();
+                StartActivity(notification.ContentIntent.Intent, null);
+            });
+        }
 
         public void CallJavascript(string method)
         {
@@ -344,13 +347,14 @@ namespace StandIn
             var page = Page;
             Do(() => page.ChooseFile());
         }
-        public void Answer(string kind, string answer) => Do(() =>
+
+        public void Answer(string kind, string answer)
         {
             var prompt = _prompts.FirstOrDefault() ?? throw new ArgumentException("Nothing asks");
             if (prompt.Kind != kind) throw new ArgumentException("The phone asks: " + prompt.Text);
             _prompts.Remove(prompt);
-            prompt.Answer(answer);
-        });
+            Do(() => prompt.Answer(answer));
+        }
 
         public string Screen()
         {
