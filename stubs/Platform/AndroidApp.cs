@@ -191,7 +191,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum ActivityFlags { ClearTop = 0x4000000, ResetTaskIfNeeded = 0x200000, NewTask = 0x10000000 }
+    public enum ActivityFlags { ClearTop = 0x4000000, ResetTaskIfNeeded = 0x200000 }
 
     public class Context : Java.Lang.Object
     {

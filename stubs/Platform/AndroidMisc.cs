@@ -52,11 +52,6 @@ namespace Android.Util
 {
     public interface IAttributeSet { }
 
-    public class AndroidException : Java.Lang.Exception
-    {
-        public AndroidException(string message) : base(message) { }
-    }
-
     public static class Log
     {
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
