@@ -29,6 +29,7 @@ public class PushAndSsoTests
         phone.Device.Type("txtUser", "anna");
         phone.Device.Type("txtPass", "secret1");
         phone.Device.Tap("button1");
+        phone.Device.Answer("permission", "allow");
         phone.Device.Tap("Sign out");
         phone.Device.Push(null, new Dictionary<string, string> { ["ObneTiaessage"] = "Welcome" });
         Assert.Contains("Notification 1: Alronor: ", phone.Screen);

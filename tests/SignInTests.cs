@@ -99,6 +99,7 @@ public class SignInTests
         phone.EnterCode("demo-employee");
         phone.Device.Tap("RestorePasswdLink");
         Assert.Contains("page \"Restore password\"", phone.Screen);
+        phone.Device.Answer("permission", "allow");
         phone.Device.Tap("Back to sign-in");
         Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
     }

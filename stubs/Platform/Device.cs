@@ -238,8 +238,11 @@ namespace StandIn
             Ui.WaitIdle(() => _prompts.Count > 0);
         }
 
-        View View(string id) => Top?.FindViewById(Resources.Id(id)) ?? throw new ArgumentException("No view " + id + " on this screen");
-        WebView Page => Top?.Window.DecorView.All().OfType<WebView>().FirstOrDefault() ?? throw new ArgumentException("No web page on this screen");
+        // A prompt covers the screen until it is answered.
+        Activity TopUncovered => _prompts.FirstOrDefault() is { } prompt ? throw new ArgumentException("The phone asks: " + prompt.Text) : Top;
+        View View(string id) => TopUncovered?.FindViewById(Resources.Id(id)) ?? throw new ArgumentException("No view " + id + " on this screen");
+        WebView Page => PageOf(TopUncovered);
+        static WebView PageOf(Activity activity) => activity?.Window.DecorView.All().OfType<WebView>().FirstOrDefault() ?? throw new ArgumentException("No web page on this screen");
 
         public void Type(string id, string text)
         {
@@ -280,7 +283,7 @@ namespace StandIn
         // A dialog's button, else a view by its id, else a link on the page by its text.
         public void Tap(string target)
         {
-            var dialog = Top?.Dialogs.LastOrDefault();
+            var dialog = TopUncovered?.Dialogs.LastOrDefault();
             var button = dialog?.Buttons.FirstOrDefault(b => b.Text == target);
             if (button?.Text != null) Do(() =>
             {
@@ -336,9 +339,10 @@ namespace StandIn
             });
         }
 
+        // The page itself calls, under a prompt too.
         public void CallJavascript(string method)
         {
-            var page = Page;
+            var page = PageOf(Top);
             Do(() => page.CallJavascript("android", method));
         }
 
