@@ -321,7 +321,7 @@ namespace Android.Webkit
         {
             var target = _interfaces[name];
             var m = target.GetType().GetMethods().First(m => m.GetCustomAttributes(typeof(Java.Interop.ExportAttribute), false).Cast<Java.Interop.ExportAttribute>().Any(a => a.Name == method));
-            Task.Run(() => m.Invoke(target, null)).Wait();
+            m.Invoke(target, null);
         }
 
         internal bool ChooseFile() => Regex.IsMatch(Html, "<input[^>]*type=\"file\"") && _chrome.OnShowFileChooser(this, new Upload(this), new WebChromeClient.FileChooserParams());

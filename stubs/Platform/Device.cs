@@ -339,11 +339,11 @@ namespace StandIn
             });
         }
 
-        // The page itself calls, under a prompt too.
+        // The page itself calls, under a prompt too, on a thread of its own as Android's bridge does.
         public void CallJavascript(string method)
         {
-            var page = PageOf(Top);
-            Do(() => page.CallJavascript("android", method));
+            PageOf(Top).CallJavascript("android", method);
+            Ui.WaitIdle(() => _prompts.Count > 0);
         }
 
         public void ChooseFile()
