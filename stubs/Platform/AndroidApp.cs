@@ -61,10 +61,9 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         internal readonly List<AlertDialog> Dialogs = new();
-        public Intent Intent { get; set; }
+        public Intent Intent { get; internal set; }
         public Window Window { get; } = new Window();
         public ActionBar ActionBar => null;
-        public bool IsFinishing { get; internal set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }

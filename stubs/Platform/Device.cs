@@ -178,9 +178,7 @@ namespace StandIn
 
         void Remove(Activity activity)
         {
-            if (!Stack.Remove(activity)) return;
-            activity.IsFinishing = true;
-            activity.Destroy();
+            if (Stack.Remove(activity)) activity.Destroy();
         }
 
         public void Finish(Activity activity) => Ui.Post(() =>
