@@ -193,7 +193,7 @@ namespace StandIn
             Top?.Start();
             Top?.Resume();
             activity.Stop();
-            Remove(activity);
+            activity.Destroy();
         });
 
         internal void RequestPermissions(Activity activity, string[] permissions, int requestCode)
