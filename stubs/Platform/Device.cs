@@ -233,8 +233,10 @@ namespace StandIn
         public void Do(Action action)
         {
             Ui.Post(action);
-            Ui.WaitIdle(() => _prompts.Count > 0);
+            WaitIdle();
         }
+
+        void WaitIdle() => Ui.WaitIdle(() => _prompts.Count > 0);
 
         // A prompt covers the screen until it is answered.
         Activity TopUncovered => _prompts.FirstOrDefault() is { } prompt ? throw new ArgumentException("The phone asks: " + prompt.Text) : Top;
@@ -341,7 +343,7 @@ namespace StandIn
         public void CallJavascript(string method)
         {
             PageOf(Top).CallJavascript("android", method);
-            Ui.WaitIdle(() => _prompts.Count > 0);
+            WaitIdle();
         }
 
         public void ChooseFile()
