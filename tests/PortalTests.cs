@@ -93,6 +93,7 @@ public class PortalTests
         phone.Device.Tap("Add my shifts to the calendar");
         phone.Device.Answer("permission", "deny");
         Assert.Contains("dialog (Icon) \"Permission needed\"", phone.Screen);
+        Assert.Contains("You can allow it in the phone's settings.", phone.Screen);
         Assert.Empty(phone.Device.Calendar);
     }
 

@@ -35,6 +35,7 @@ public class SignInTests
         phone.SignIn("demo-employee", "anna", "secret1", remember: true);
         Assert.Contains("page \"Home - Anna Berg\"", phone.Screen);
         Assert.Single(phone.Server.MobileTokens);
+        phone.RestartServer();
         phone.Restart();
         Assert.StartsWith("[Browser]", phone.Screen);
         Assert.Contains("page \"Home - Anna Berg\" " + phone.Server.Url + "/alronor.Mobile.EmployeeAppV2/Account/LoginApp2?uS=anna&tk=", phone.Screen);

@@ -89,11 +89,24 @@ public class StartTests
     }
 
     [Fact]
-    public void ALinkThatIsNoDynamicLinkLeavesItsStepInTheCrashLog()
+    public void ALinkThatIsNoDynamicLinkTakesTheUsualRoute()
     {
         using var phone = new TestPhone();
-        phone.Device.OpenUrl("https://openapp.example/OpenApp/welcome");
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/");
+        Assert.StartsWith("[MainActivity]", phone.Screen);
+        phone.EnterCode("demo-employee");
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/");
+        Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
+    }
+
+    [Fact]
+    public void OfflineTheSignInOfAKnownCustomerLeavesItsStepInTheCrashLog()
+    {
+        using var phone = new TestPhone();
+        phone.EnterCode("demo-employee");
+        phone.Device.Online = false;
+        phone.Device.Launch();
         Assert.StartsWith("The app has stopped", phone.Screen);
-        Assert.Contains(phone.Device.Log, l => l.Contains("MainActivity.OnCreate felrad = FirebaseDynamicLinks.Instance"));
+        Assert.Contains(phone.Device.Log, l => l.Contains("FirstPageMulti.OnCreate felrad = ConnectionM.UseSSO"));
     }
 }

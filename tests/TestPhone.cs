@@ -10,14 +10,23 @@ namespace elraLor.Tests;
 public sealed class TestPhone : IDisposable
 {
     readonly string _storage = Directory.CreateTempSubdirectory("phone").FullName;
-    public StandInServer Server { get; } = StandInServer.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"));
+    readonly string _serverStorage = Directory.CreateTempSubdirectory("server").FullName;
+    public StandInServer Server { get; private set; }
     public Device Device { get; private set; }
     public string Screen => Device.Screen();
 
     public TestPhone(bool start = true)
     {
+        Server = StandInServer.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), _serverStorage);
         Environment.SetEnvironmentVariable("GENERIC_SERVICE_URL", Server.Url);
         if (start) Restart();
+    }
+
+    // The server stopped and started again on its address, with what it kept.
+    public void RestartServer()
+    {
+        Server.App.StopAsync().Wait();
+        Server = StandInServer.Start(Server.Url, Path.Combine(AppContext.BaseDirectory, "data.json"), _serverStorage);
     }
 
     public void Restart(bool online = true) => Device = Device.Start(_storage, typeof(MainApplication).Assembly, online);
@@ -41,5 +50,6 @@ public sealed class TestPhone : IDisposable
     {
         Server.App.StopAsync().Wait();
         Directory.Delete(_storage, true);
+        Directory.Delete(_serverStorage, true);
     }
 }

@@ -451,8 +451,13 @@ namespace StandIn
                     _names[(int)field.GetValue(null)] = field.Name;
                     if (kind.Name == "Id") _ids[field.Name] = (int)field.GetValue(null);
                 }
-            _strings = XDocument.Load(File("values", "strings")).Root.Elements("string").ToDictionary(e => (string)e.Attribute("name"), e => e.Value);
+            _strings = XDocument.Load(File("values", "strings")).Root.Elements("string").ToDictionary(e => (string)e.Attribute("name"), e => Unescape(e.Value));
         }
+
+        // As Android's resource compiler does: \n is a new line, and a backslash before any other
+        // character (\' \" \@) gives that character.
+        static string Unescape(string value) =>
+            System.Text.RegularExpressions.Regex.Replace(value, @"\\(.)", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value);
 
         static string File(string folder, string name) => Path.Combine(AppContext.BaseDirectory, "Resources", folder, name + ".xml");
         public string Name(int id) => _names.GetValueOrDefault(id);

@@ -77,21 +77,16 @@ namespace Android.Gms.Tasks
         void OnFailure(Java.Lang.Exception e);
     }
 
-    // A task that the stand-ins complete before handing it out.
+    // A task that the stand-ins complete successfully before handing it out.
     public class Task : Java.Lang.Object
     {
         internal Java.Lang.Object Result;
-        internal Java.Lang.Exception Exception;
         public Task AddOnSuccessListener(Activity activity, IOnSuccessListener listener)
         {
-            if (Exception == null) listener.OnSuccess(Result);
+            listener.OnSuccess(Result);
             return this;
         }
-        public Task AddOnFailureListener(Activity activity, IOnFailureListener listener)
-        {
-            if (Exception != null) listener.OnFailure(Exception);
-            return this;
-        }
+        public Task AddOnFailureListener(Activity activity, IOnFailureListener listener) => this;
     }
 }
 
@@ -100,7 +95,7 @@ namespace Android.Gms.Extensions
     public static class TasksExtensions
     {
         public static TaskAwaiter<Java.Lang.Object> GetAwaiter(this Android.Gms.Tasks.Task task) =>
-            (task.Exception == null ? System.Threading.Tasks.Task.FromResult(task.Result) : System.Threading.Tasks.Task.FromException<Java.Lang.Object>(task.Exception)).GetAwaiter();
+            System.Threading.Tasks.Task.FromResult(task.Result).GetAwaiter();
     }
 }
 
@@ -169,7 +164,8 @@ namespace Firebase.DynamicLinks
         public Android.Net.Uri Link { get; internal set; }
     }
 
-    // A long dynamic link carries its target in `link` and its campaign in the utm_ parameters.
+    // A long dynamic link carries its target in `link` and its campaign in the utm_ parameters;
+    // any other link resolves to no data.
     public class FirebaseDynamicLinks : Java.Lang.Object
     {
         public static FirebaseDynamicLinks Instance { get; } = new();
@@ -177,7 +173,7 @@ namespace Firebase.DynamicLinks
         {
             var query = uri.Query();
             if (!query.Keys.Any(k => k == "link" || k.StartsWith("utm_")))
-                return new Android.Gms.Tasks.Task { Exception = new Java.Lang.Exception("Not a dynamic link: " + uri) };
+                return new Android.Gms.Tasks.Task();
             var data = new PendingDynamicLinkData { Link = Android.Net.Uri.Parse(query.GetValueOrDefault("link")) };
             foreach (var utm in query.Where(q => q.Key.StartsWith("utm_"))) data.UtmParameters.PutString(utm.Key, utm.Value);
             return new Android.Gms.Tasks.Task { Result = data };

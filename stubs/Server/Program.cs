@@ -1,13 +1,15 @@
 // Stand-in for the servers the app talks to: the generic service (customers by code, the customer
 // list, the minimum app version) and a customer's own server (its services under
 // alronor.Mobile.Services and its mobile web portal under each MobileAppPath). Its data is read
-// from data.json; passwords, tokens and dates are checked, and issued tokens are kept.
+// from data.json; passwords, tokens and dates are checked, and what it issues and records is kept
+// in issued.json in its storage folder (SERVER_STORAGE, ./server-storage unless set).
 using System.Net;
 using System.Text;
 using System.Text.Json;
 using StandIn.Server;
 
-var server = StandInServer.Start(args.SkipWhile(a => a != "--urls").Skip(1).FirstOrDefault() ?? "http://127.0.0.1:5080", Path.Combine(AppContext.BaseDirectory, "data.json"));
+var server = StandInServer.Start(args.SkipWhile(a => a != "--urls").Skip(1).FirstOrDefault() ?? "http://127.0.0.1:5080", Path.Combine(AppContext.BaseDirectory, "data.json"),
+    Environment.GetEnvironmentVariable("SERVER_STORAGE") ?? "server-storage");
 Console.WriteLine("Stand-in server on " + server.Url);
 server.App.WaitForShutdown();
 
@@ -52,26 +54,44 @@ namespace StandIn.Server
         public List<Action> Actions { get; set; }
     }
 
+    // The bearer tokens, mobile tokens, the phones' calendar event ids and push tokens.
+    public class Issued
+    {
+        public Dictionary<string, User> Bearers { get; set; } = new();
+        public Dictionary<string, MobileToken> MobileTokens { get; set; } = new();
+        public List<CalendarInfo> CalendarIds { get; set; } = new();
+        public Dictionary<string, string> PushTokens { get; set; } = new();
+    }
+
     public class StandInServer
     {
         public Data Data { get; private set; }
         public WebApplication App { get; private set; }
         public string Url => App.Urls.First();
-        public Dictionary<string, string> PushTokens { get; } = new();
-        public Dictionary<string, MobileToken> MobileTokens { get; } = new();
-        readonly Dictionary<string, User> _bearers = new();
+        public Dictionary<string, string> PushTokens => _issued.PushTokens;
+        public Dictionary<string, MobileToken> MobileTokens => _issued.MobileTokens;
+        Issued _issued;
         readonly Dictionary<string, string> _antiforgery = new();
         readonly Dictionary<string, User> _sessions = new();
-        readonly Dictionary<(int, string, int), string> _calendarIds = new();
         const string Services = "/alronor.Mobile.Services/api";
 
-        public static StandInServer Start(string url, string dataFile)
+        public static StandInServer Start(string url, string dataFile, string storage)
         {
-            var server = new StandInServer { Data = JsonSerializer.Deserialize<Data>(File.ReadAllText(dataFile)) };
+            var issuedFile = Path.Combine(Directory.CreateDirectory(storage).FullName, "issued.json");
+            var server = new StandInServer
+            {
+                Data = JsonSerializer.Deserialize<Data>(File.ReadAllText(dataFile)),
+                _issued = File.Exists(issuedFile) ? JsonSerializer.Deserialize<Issued>(File.ReadAllText(issuedFile)) : new Issued()
+            };
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
             server.App = builder.Build();
+            server.App.Use(async (context, next) =>
+            {
+                await next(context);
+                lock (server._issued) File.WriteAllText(issuedFile, JsonSerializer.Serialize(server._issued));
+            });
             server.Map(server.App);
             server.App.Start();
             return server;
@@ -80,7 +100,7 @@ namespace StandIn.Server
         static string Token() => Convert.ToHexString(Guid.NewGuid().ToByteArray()).ToLowerInvariant();
         Customer CustomerOf(User user) => Data.Customers.First(c => c.AppGUID == user.Customer);
         User UserNamed(string name) => Data.Users.FirstOrDefault(u => string.Equals(u.UserName, name, StringComparison.OrdinalIgnoreCase));
-        User Bearer(HttpRequest r) => _bearers.GetValueOrDefault(r.Headers.Authorization.ToString().Replace("Bearer ", ""));
+        User Bearer(HttpRequest r) => _issued.Bearers.GetValueOrDefault(r.Headers.Authorization.ToString().Replace("Bearer ", ""));
 
         static Customer WithHref(Customer c, HttpRequest r) => c with { Href = $"{r.Scheme}://{r.Host}" };
 
@@ -93,7 +113,7 @@ namespace StandIn.Server
         string Issue(User u)
         {
             var token = Token();
-            _bearers[token] = u;
+            _issued.Bearers[token] = u;
             return token;
         }
 
@@ -132,7 +152,7 @@ namespace StandIn.Server
             return (object)new
             {
                 a.ActionId, ActionDate = day + TimeSpan.Parse(a.Start), StartTime = day + TimeSpan.Parse(a.Start), EndTime = day + TimeSpan.Parse(a.End),
-                a.StoreName, CalendarEventId = _calendarIds.GetValueOrDefault((u.EmployeeId, phoneModel, a.ActionId)), a.Days
+                a.StoreName, CalendarEventId = _issued.CalendarIds.FirstOrDefault(i => i.EmployeeId == u.EmployeeId && i.PhoneModel == phoneModel && i.ActionId == a.ActionId)?.CalendarEventId, a.Days
             };
         }).ToList();
 
@@ -163,9 +183,9 @@ namespace StandIn.Server
                 if (Bearer(r) is not { } u) return Results.Unauthorized();
                 foreach (var info in infos.Where(i => i.EmployeeId == u.EmployeeId))
                 {
-                    if (info.ActionId != 0) _calendarIds[(u.EmployeeId, info.PhoneModel, info.ActionId)] = info.CalendarEventId;
-                    else foreach (var key in _calendarIds.Where(k => k.Key.Item1 == u.EmployeeId && k.Key.Item2 == info.PhoneModel && k.Value == info.CalendarEventId).Select(k => k.Key).ToList())
-                        _calendarIds.Remove(key);
+                    _issued.CalendarIds.RemoveAll(i => i.EmployeeId == u.EmployeeId && i.PhoneModel == info.PhoneModel
+                        && (info.ActionId != 0 ? i.ActionId == info.ActionId : i.CalendarEventId == info.CalendarEventId));
+                    if (info.ActionId != 0) _issued.CalendarIds.Add(info);
                 }
                 return Results.Ok();
             });
