@@ -17,7 +17,7 @@ public sealed class TestPhone : IDisposable
 
     public TestPhone(bool start = true)
     {
-        Server = StandInServer.Start("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), _serverStorage);
+        Server = StartServer("http://127.0.0.1:0");
         Environment.SetEnvironmentVariable("GENERIC_SERVICE_URL", Server.Url);
         if (start) Restart();
     }
@@ -26,8 +26,10 @@ public sealed class TestPhone : IDisposable
     public void RestartServer()
     {
         Server.App.StopAsync().Wait();
-        Server = StandInServer.Start(Server.Url, Path.Combine(AppContext.BaseDirectory, "data.json"), _serverStorage);
+        Server = StartServer(Server.Url);
     }
+
+    StandInServer StartServer(string url) => StandInServer.Start(url, Path.Combine(AppContext.BaseDirectory, "data.json"), _serverStorage);
 
     public void Restart(bool online = true) => Device = Device.Start(_storage, typeof(MainApplication).Assembly, online);
 
