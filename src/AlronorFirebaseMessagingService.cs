@@ -11,7 +11,8 @@ using Android.Util;
 namespace elraLor
 {
     [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
-    public class AlronorFirebaseMessagingService : FirebaseMessagingService
+    // Firebase hands new tokens to this service too; AlronorFirebaseIDDService keeps them.
+    public class AlronorFirebaseMessagingService : AlronorFirebaseIDDService
     {
         const string TAG = "AlronorFirebaseMessagingService";
         public override void OnMessageReceived(RemoteMessage message)
@@ -21,8 +22,7 @@ namespace elraLor
             SendNotification(message.GetNotification()?.Body, message.Data);
         }
 
-        // The "Menu" and "AlronorTitle" keys must be present when a user is signed in, or the
-        // indexer throws a KeyNotFoundException.
+        // A key that the message lacks leaves its value null.
         void SendNotification(string message, IDictionary<string, string> data)
         {
             var random = new Random();
@@ -31,12 +31,11 @@ namespace elraLor
             if (ConnectionM.too != null && ConnectionM.too.IsSignIn)
             {
                 ConnectionM.too.PushMessage = message;
-                ConnectionM.too.PushMeny = data["Menu"].ToString();
-                ConnectionM.too.PushTitle = data["AlronorTitle"].ToString();
+                ConnectionM.too.PushMeny = data.TryGetValue("Menu", out var menu) ? menu : null;
+                ConnectionM.too.PushTitle = data.TryGetValue("AlronorTitle", out var title) ? title : null;
 
-                // With no notification body, the "ObneTiaessage" data value is used as the text,
-                // and it must exist too.
-                message = string.IsNullOrEmpty(message) ? data["ObneTiaessage"].ToString() : message;
+                // With no notification body, the "ObneTiaessage" data value is used as the text.
+                message = string.IsNullOrEmpty(message) && data.TryGetValue("ObneTiaessage", out var text) ? text : message;
                 intent = new Intent(this, typeof(Browser));
                 intent.AddFlags(ActivityFlags.ClearTop);
             }

@@ -120,7 +120,9 @@ namespace elraLor
                                 "Camera");
                         }
 
-                        if (imageStorageDir.Exists())
+                        // Earlier photos are cleared only from the app's own folder, never from the
+                        // phone's public camera folder.
+                        if ((int)Android.OS.Build.VERSION.SdkInt >= 29 && imageStorageDir.Exists())
                         {
                             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(imageStorageDir.AbsolutePath);
 
@@ -209,7 +211,7 @@ namespace elraLor
 
                         if (ConnectionM.AutoLogin)
                         {
-                            startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp2?uS=" + ConnectionM.too.UserName + "&tk=" + ConnectionM.UserToken + "&dId=" + ConnectionM.DeviceId;
+                            startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp2?uS=" + WebUtility.UrlEncode(ConnectionM.too.UserName) + "&tk=" + WebUtility.UrlEncode(ConnectionM.UserToken) + "&dId=" + ConnectionM.DeviceId;
                             talnonixError = "ConnectionM.AutoLogin web.LoadUrl(startUrl);";
                             web.LoadUrl(startUrl, startHeaders);
                             _web = web;
@@ -218,7 +220,10 @@ namespace elraLor
                         else
                         {
                             talnonixError = "web.LoadUrl3";
-                            web.LoadUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp?userN=" + ConnectionM.too.UserName + "&userP=" + ConnectionM.too.getPass, startHeaders);
+                            // The password goes in the form body, with the verification token that a
+                            // post carries instead of the header.
+                            web.PostUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp", System.Text.Encoding.UTF8.GetBytes("userN=" + WebUtility.UrlEncode(ConnectionM.too.UserName)
+                                + "&userP=" + WebUtility.UrlEncode(ConnectionM.too.getPass) + "&__RequestVerificationToken=" + WebUtility.UrlEncode(ConnectionM.VerificationToken)));
                             _web = web;
                             startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Home/Index";
                         }
@@ -312,7 +317,7 @@ namespace elraLor
         public override bool OnKeyDown(Android.Views.Keycode keyCode, KeyEvent e)
         {
             //No back button to go to MainActivity whilst logged in
-            return true;
+            return keyCode == Android.Views.Keycode.Back || base.OnKeyDown(keyCode, e);
         }
 
         private void CreateNotificationChannel()
@@ -364,7 +369,7 @@ namespace elraLor
                 _token.saveTokenAlronor(t.ToString(), ConnectionM.too.UserGUID);
             }
         }
-        public void InitAddEvent(WebView view, Context c)
+        public async void InitAddEvent(WebView view, Context c)
         {
             try
             {
@@ -378,7 +383,7 @@ namespace elraLor
                 }
                 if (ConnectionM.UseSSO && ConnectionM.too.EmployeeId == 0)
                 {
-                    request = $"{ConnectionM.Href}/alronor.Mobile.Services/api/Calendar/GetSSO?userName={ConnectionM.too.UserName}&phoneModel={phoneModel}";
+                    request = $"{ConnectionM.Href}/alronor.Mobile.Services/api/Calendar/GetSSO?userName={WebUtility.UrlEncode(ConnectionM.too.UserName)}&phoneModel={phoneModel}";
                 }
                 else
                 {
@@ -391,9 +396,9 @@ namespace elraLor
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.too.JWTToken);
 
 
-                HttpResponseMessage hResponse = pclient.GetAsync(request).GetAwaiter().GetResult();
+                HttpResponseMessage hResponse = await pclient.GetAsync(request);
                 talnonixError = "cal. response: " + hResponse.StatusCode.ToString();
-                string content = hResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                string content = await hResponse.Content.ReadAsStringAsync();
                 if (content != "[]")
                 {
                     talnonixError = "cal.1";
@@ -433,7 +438,7 @@ namespace elraLor
                             Android.Net.Uri eventsUri = builder.Build();
                             talnonixError = "cal.4";
                             string selection = "((" + CalendarContract.Instances.InterfaceConsts.EventId + " = ? ))";
-                            String[] selectionArgs = new String[] { element.CalendarEventId };
+                            String[] selectionArgs = new String[] { element.CalendarEventId ?? "" };
                             ICursor cursor = cr.Query(eventsUri, proj, selection, selectionArgs, "begin ASC");
                             talnonixError = "cal.5";
                             if (cursor.Count > 0)
@@ -479,12 +484,13 @@ namespace elraLor
                                 talnonixError = "cal.9";
 
                             }
+                            cursor.Close();
 
                         }
 
                     }
 
-                    pclient.PostAsync(ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar", new StringContent(JsonConvert.SerializeObject(calendarInfo), System.Text.Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
+                    await pclient.PostAsync(ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar", new StringContent(JsonConvert.SerializeObject(calendarInfo), System.Text.Encoding.UTF8, "application/json"));
                     var eventText = StringExtension.TT(Resource.String.added_to_calendar);
                     DialogHandler.ShowPushDialog(c, "AlroNor", eventText);
 
@@ -564,7 +570,7 @@ namespace elraLor
                         mUploadMessage.OnReceiveValue(null);
                         return;
                     }
-                    Android.Net.Uri result = intent == null ? mCapturedImageURI : intent.Data;
+                    Android.Net.Uri result = intent?.Data ?? mCapturedImageURI;
                     mUploadMessage.OnReceiveValue(new Android.Net.Uri[] { result });
                     mUploadMessage = null;
                     mCapturedImageURI = null;

@@ -19,8 +19,7 @@ namespace elraLor
     {
 
         /// <summary>
-        /// Set in the constructor and used by checkUser to start the browser view, so it always
-        /// refers to the most recently constructed instance.
+        /// Set in the constructor, so it always refers to the most recently constructed instance.
         /// </summary>
         public static Context Context;
         Customer _cust;
@@ -279,7 +278,7 @@ namespace elraLor
 
             if (authResult != null)
             {
-                if (DoesUrlExistAsync($"{ConnectionM.Href}/alronor.Mobile.Services/api/Uc/useNewSSO?exists=true"))
+                if (await DoesUrlExistAsync($"{ConnectionM.Href}/alronor.Mobile.Services/api/Uc/useNewSSO?exists=true"))
                 {
                     // In the SSO case, ConnectionM.ClientId is passed in the password slot.
                     checkUser(authResult.Account.Username, ConnectionM.ClientId, true);
@@ -293,21 +292,20 @@ namespace elraLor
             }
         }
         /// <summary>
-        /// Despite its name, this method blocks until the response body has been read. It returns
-        /// true only when the body is "true" in any letter case, for example "True". Only
-        /// HttpRequestException is turned into false.
+        /// Returns true only when the body is "true" in any letter case, for example "True". A
+        /// failed, timed out or cancelled request gives false.
         /// </summary>
-        public bool DoesUrlExistAsync(string url)
+        public async Task<bool> DoesUrlExistAsync(string url)
         {
             try
             {
                 var client = HttpClientHelper.GetClient();
-                var response = client.GetAsync(url).GetAwaiter();
-                var content = response.GetResult().Content.ReadAsStringAsync().GetAwaiter();
-                var results = content.GetResult().ToLower() == "true";
+                var response = await client.GetAsync(url);
+                var content = await response.Content.ReadAsStringAsync();
+                var results = content.ToLower() == "true";
                 return results;
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
                 return false;
             }
@@ -386,11 +384,13 @@ namespace elraLor
                 {
                     var restorePasswdLink = FindViewById<TextView>(Resource.Id.RestorePasswdLink);
                     restorePasswdLink.Visibility = ViewStates.Visible;
+                    restorePasswdLink.Click -= RestorePassword_Click;
                     restorePasswdLink.Click += RestorePassword_Click;
                 }
 
                 var privacyPolicyLink = FindViewById<TextView>(Resource.Id.PrivacyPolicyLink);
                 privacyPolicyLink.Visibility = ViewStates.Visible;
+                privacyPolicyLink.Click -= PrivacyPolicy_Click;
                 privacyPolicyLink.Click += PrivacyPolicy_Click;
             }
         }
@@ -439,8 +439,8 @@ namespace elraLor
                 wrongMessageLabel.Visibility = ViewStates.Invisible;
                 if (_userService.checkUser(userName, password, _cust, isAdmin, useSSO))
                 {
-                    Intent intent = new Intent(Context, typeof(Browser));
-                    Context.StartActivity(intent);
+                    Intent intent = new Intent(this, typeof(Browser));
+                    StartActivity(intent);
                 }
                 else
                 {

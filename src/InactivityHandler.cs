@@ -29,6 +29,8 @@ namespace elraLor
             // Runs on a timer thread, so it only sets a flag for Browser to read later.
             inactivityTimer.Elapsed += (sender, e) =>
             {
+                // A timer that a later Start replaced has nothing more to say.
+                if (sender != inactivityTimer) return;
                 Browser.ShouldRefresh = true;
                 Stop();
             };

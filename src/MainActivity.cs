@@ -34,7 +34,7 @@ namespace elraLor
         public static string _guidFromLink = "";
         // Lets the catch in CheckCustomer tell whether the code-entry layout still needs to be set
         // up.
-        public static bool contentViewSet = false;
+        public bool contentViewSet = false;
         readonly IConnectivity _connectivity;
         readonly IAutoLoginService _autoLoginService;
         readonly IPreferencesService _preferencesService;
@@ -70,9 +70,9 @@ namespace elraLor
             #region GetGuidFromLink
             // A code that arrived through a link is checked at once when there is network access,
             // without waiting for the button.
-            if (!string.IsNullOrEmpty(_guidFromLink))
+            if (!string.IsNullOrEmpty(_guidFromLink) || Intent.Data != null)
             {
-                _guidFromLink ??= Intent.Data.GetQueryParameter("guid");
+                _guidFromLink = string.IsNullOrEmpty(_guidFromLink) ? Intent.Data.GetQueryParameter("guid") : _guidFromLink;
 
                 if (!string.IsNullOrEmpty(_guidFromLink))
                 {

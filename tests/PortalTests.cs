@@ -120,7 +120,7 @@ public class PortalTests
         using var phone = SignedIn();
         phone.Device.Background();
         phone.Device.Foreground();
-        Assert.Contains("/Account/LoginApp?", phone.Screen);
+        Assert.Contains("/Account/LoginApp" + Environment.NewLine, phone.Screen);
         phone.Device.Background();
         Browser.ShouldRefresh = true; // what InactivityHandler's timer does after the hour
         phone.Device.Foreground();

@@ -8,6 +8,7 @@ public class PushAndSsoTests
     public void AfterSignInThePhonesTokenReachesTheServerAndAPushOpensThePortal()
     {
         using var phone = new TestPhone();
+        Assert.Equal(phone.Device.PushToken, ConnectionM.token);
         phone.SignIn("demo-employee", "anna", "secret1");
         Assert.Equal(phone.Device.PushToken, phone.Server.PushTokens["6c1d2e3f-0101"]);
         phone.Device.Push("You have a new shift", Data);
@@ -17,6 +18,8 @@ public class PushAndSsoTests
         phone.Device.TapNotification(1);
         Assert.StartsWith("[Browser]", phone.Screen);
         Assert.DoesNotContain("Notification 1", phone.Screen);
+        phone.Device.Push("Your shift moved", new Dictionary<string, string>());
+        Assert.Contains("Notification 1: Alronor: Your shift moved", phone.Screen);
     }
 
     [Fact]

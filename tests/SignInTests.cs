@@ -12,7 +12,8 @@ public class SignInTests
         phone.Device.Tap("button1");
         Assert.StartsWith("[Browser]", phone.Screen);
         Assert.Contains("page \"Home - Anna Berg\"", phone.Screen);
-        Assert.Contains("/Account/LoginApp?userN=anna", phone.Screen);
+        Assert.Contains(phone.Server.Url + "/alronor.Mobile.EmployeeAppV2/Account/LoginApp" + Environment.NewLine, phone.Screen);
+        Assert.DoesNotContain("secret1", phone.Screen);
     }
 
     [Fact]
@@ -44,6 +45,16 @@ public class SignInTests
         phone.Restart();
         Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
         Assert.Contains("txtUser EditText \"anna\"", phone.Screen);
+    }
+
+    [Fact]
+    public void AUserNameWithAPlusSignIsRememberedToo()
+    {
+        using var phone = new TestPhone();
+        phone.Server.Data.Users.Add(new("anna+kassa", "secret4", "demo-employee", 105, "6c1d2e3f-0105", "Anna", "Kassa"));
+        phone.SignIn("demo-employee", "anna+kassa", "secret4", remember: true);
+        phone.Restart();
+        Assert.Contains("page \"Home - Anna Kassa\" " + phone.Server.Url + "/alronor.Mobile.EmployeeAppV2/Account/LoginApp2?uS=anna%2Bkassa&tk=", phone.Screen);
     }
 
     [Fact]

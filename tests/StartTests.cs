@@ -81,9 +81,13 @@ public class StartTests
     }
 
     [Fact]
-    public void ALinkWithACampaignFillsInTheCodeAndChecksIt()
+    public void ALinkWithTheCodeAsItsGuidOrCampaignFillsInTheCodeAndChecksIt()
     {
         using var phone = new TestPhone();
+        phone.Device.OpenUrl("https://openapp.example/OpenApp/?guid=demo-employee");
+        Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
+        phone.Device.Tap("goBackToGuid");
+        phone.Device.Tap("OK");
         phone.Device.OpenUrl("https://openapp.example/OpenApp/?link=https%3A%2F%2Fopenapp.example%2Fstart&utm_source=mail&utm_campaign=demo-employee");
         Assert.StartsWith("[FirstPageMultiSignIn]", phone.Screen);
     }

@@ -21,9 +21,7 @@ namespace elraLor.Services
         {
             try
             {
-                // Values are not URL-escaped, so a name or token with '&' or '#' changes the
-                // query.
-                var addr = new System.Uri(string.Format("{0}/{1}/Account/MobileIsValid?uS={2}&tk={3}&dId={4}", cust.Href, cust.MobileAppPath, user.UserName, user.Token, user.DeviceId));
+                var addr = new System.Uri(string.Format("{0}/{1}/Account/MobileIsValid?uS={2}&tk={3}&dId={4}", cust.Href, cust.MobileAppPath, Uri.EscapeDataString(user.UserName), Uri.EscapeDataString(user.Token), Uri.EscapeDataString(user.DeviceId)));
 
                 var client = HttpClientHelper.GetClient();
 

@@ -81,12 +81,11 @@ namespace elraLor.Services
 
         /// <summary>
         /// Unlike the Android version, this has no try/catch, so network errors reach the caller.
-        /// It also creates its own HttpClient.
         /// </summary>
         public string GetMinAppBundleVersionIOS()
         {
             var addr = new System.Uri(Address + "/alronor.Mobile.GenericService/api/MobileAppVersion?guid=YOUR_APP_VERSION_GUID");
-            var client = new HttpClient();
+            var client = HttpClientHelper.GetClient();
 
             var response = client.GetAsync(addr).GetAwaiter().GetResult();
             MobileAppVersion mobileAppVersion = new MobileAppVersion();

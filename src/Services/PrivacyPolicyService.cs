@@ -31,8 +31,8 @@ namespace elraLor.Services
                     var res = JsonConvert.DeserializeObject<PrivacyPolicy>(link);
                     if (res != null)
                     {
-                        // A body with no link sets uriLink to null, and OpenAsync then throws.
-                        uriLink = res.PrivacyPolicyLink;
+                        // A body with no link keeps the default link.
+                        uriLink = res.PrivacyPolicyLink ?? uriLink;
                     }
                 }
                 await Microsoft.Maui.ApplicationModel.Browser.Default.OpenAsync(uriLink, Microsoft.Maui.ApplicationModel.BrowserLaunchMode.SystemPreferred);

@@ -47,8 +47,9 @@ namespace elraLor.Services
             {
                 tryInteractiveLogin = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CrashlyticsHandler.LogException(ex, "SignInSSOAsync AcquireTokenSilent");
             }
 
             if (tryInteractiveLogin && !AcquireTokenOnly)

@@ -14,10 +14,10 @@ namespace elraLor.Services
             {
                 try
                 {
-                    HttpClient log0ff = new HttpClient();
+                    using HttpClient log0ff = new HttpClient();
                     var responseLog0ff = new HttpRequestMessage(HttpMethod.Get, String.Format("{0}/{1}/Account/LogOff", ConnectionM.Href, ConnectionM.MobilePath));
                     var task0 = log0ff.SendAsync(responseLog0ff).GetAwaiter();
-                    var response0 = task0.GetResult();
+                    using var response0 = task0.GetResult();
                 }
                 catch (Exception)
                 {
@@ -27,7 +27,7 @@ namespace elraLor.Services
                 try
                 {
                     var loginURL = new Uri(String.Format("{0}/{1}/account/LoginToken", ConnectionM.Href, ConnectionM.MobilePath));
-                    HttpClient client = new HttpClient(new HttpClientHandler()
+                    using HttpClient client = new HttpClient(new HttpClientHandler()
                     {
                         CookieContainer = new System.Net.CookieContainer()
                     });

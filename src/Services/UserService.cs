@@ -89,14 +89,14 @@ namespace elraLor.Services
             var DeviceId = _getDeviceInfo.GetDeviceID();
 
             placeHolder = "_dbConnection";
-            var url = new Uri(String.Format("{0}/{1}/Account/CreateMobileToken?uS={2}&dId={3}&delete={4}", ConnectionM.Href, ConnectionM.MobilePath, userName, DeviceId, false));
+            var url = new Uri(String.Format("{0}/{1}/Account/CreateMobileToken?uS={2}&dId={3}&delete={4}", ConnectionM.Href, ConnectionM.MobilePath, Uri.EscapeDataString(userName), DeviceId, false));
             placeHolder = "_dbConnection";
 
             var responseToken = new HttpRequestMessage(HttpMethod.Post, url);
 
             var result = _token.SetAntiForgeryToken();
 
-            HttpClient client = new HttpClient(new HttpClientHandler()
+            using HttpClient client = new HttpClient(new HttpClientHandler()
             {
                 CookieContainer = new System.Net.CookieContainer()
             });
@@ -138,11 +138,13 @@ namespace elraLor.Services
         {
             try
             {
-                var URLReq = useSSO ? ConnectionM.Href + "/alronor.Mobile.Services/api/Uc/useSSO?uS=" + Uri.EscapeDataString(password) + "&uU=" + Uri.EscapeDataString(userName) + "&uG=" + ConnectionM.GUID + "&sso=" + useSSO.ToString() :
-                                                ConnectionM.Href + "/alronor.Mobile.Services/api/Uc?uS=" + Uri.EscapeDataString(password) + "&uU=" + Uri.EscapeDataString(userName) + "&uG=" + ConnectionM.GUID;
+                var URLReq = useSSO ? ConnectionM.Href + "/alronor.Mobile.Services/api/Uc/useSSO?uG=" + ConnectionM.GUID + "&sso=" + useSSO.ToString() :
+                                                ConnectionM.Href + "/alronor.Mobile.Services/api/Uc?uG=" + ConnectionM.GUID;
+                // The user name and password go in the body, so they stay out of addresses and logs.
+                var credentials = new FormUrlEncodedContent(new Dictionary<string, string> { { "uS", password }, { "uU", userName } });
 
                 var client = HttpClientHelper.GetClient();
-                var response = client.GetAsync(URLReq).GetAwaiter().GetResult();
+                var response = client.PostAsync(URLReq, credentials).GetAwaiter().GetResult();
                 var status = "FPM checkUser response" + response.StatusCode.ToString();
                 return response;
             }

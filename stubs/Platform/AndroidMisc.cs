@@ -70,6 +70,7 @@ namespace Android.Database
     public interface ICursor
     {
         int Count { get; }
+        void Close();
     }
 }
 
@@ -169,12 +170,16 @@ namespace Android.Content
         public ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
             Check(Android.Manifest.Permission.ReadCalendar);
+            if (selectionArgs?.Contains(null) == true) throw new Java.Lang.IllegalArgumentException("the bind value at index " + (Array.IndexOf(selectionArgs, null) + 1) + " is null");
             var range = uri.Path.Split('/').TakeLast(2).Select(long.Parse).ToArray();
             return new Cursor(Calendar.Count(e => e["_id"].ToString() == selectionArgs?[0]
                 && Convert.ToInt64(e["dtstart"]) < range[1] && Convert.ToInt64(e["dtend"]) > range[0]));
         }
 
-        record Cursor(int Count) : ICursor;
+        record Cursor(int Count) : ICursor
+        {
+            public void Close() { }
+        }
     }
 }
 

@@ -284,6 +284,12 @@ namespace Android.Webkit
             Load(request);
         }
 
+        // A form post, as a browser submits one.
+        public void PostUrl(string url, byte[] postData) => Load(new HttpRequestMessage(HttpMethod.Post, url)
+        {
+            Content = new ByteArrayContent(postData) { Headers = { ContentType = new("application/x-www-form-urlencoded") } }
+        });
+
         void Load(HttpRequestMessage request)
         {
             var url = request.RequestUri.ToString();

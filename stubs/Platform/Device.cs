@@ -218,7 +218,8 @@ namespace StandIn
             {
                 var camera = ((Android.OS.IParcelable[])chooser.Values[Intent.ExtraInitialIntents]).Cast<Intent>().Single();
                 File.WriteAllBytes(PathOf((Android.Net.Uri)camera.Values[Android.Provider.MediaStore.ExtraOutput]), [0xFF, 0xD8, 0xFF, 0xD9]);
-                activity.ActivityResult(requestCode, Result.Ok, null);
+                // The camera writes the photo where it was asked to and answers with an empty intent.
+                activity.ActivityResult(requestCode, Result.Ok, new Intent());
             }
         }));
 

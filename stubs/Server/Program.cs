@@ -122,7 +122,8 @@ namespace StandIn.Server
         {
             if (u == null || CustomerOf(u).NetCore != "True") return true;
             var cookie = r.Cookies.FirstOrDefault(c => c.Key.StartsWith(".AspNetCore.Antiforgery."));
-            return cookie.Value != null && _antiforgery.TryGetValue(cookie.Value, out var token) && r.Headers["__RequestVerificationToken"] == token;
+            var sent = r.HasFormContentType && r.Form.ContainsKey("__RequestVerificationToken") ? r.Form["__RequestVerificationToken"] : r.Headers["__RequestVerificationToken"];
+            return cookie.Value != null && _antiforgery.TryGetValue(cookie.Value, out var token) && sent == token;
         }
 
         static IResult Page(string title, string body = "") => Results.Content(
@@ -166,10 +167,11 @@ namespace StandIn.Server
             app.MapGet(generic + "/MobileAppVersion", (string guid) =>
                 guid == Data.AppVersionGuid ? Results.Json(new { Data.AndroidVersionMin, Data.IOSVersionMin }) : Results.NotFound());
 
-            app.MapGet(Services + "/Uc", (string uS, string uU, string uG) =>
-                Results.Json(UserInfo(UserNamed(uU) is { } u && u.Customer == uG && u.Password != null && u.Password == uS ? u : null)));
-            app.MapGet(Services + "/Uc/useSSO", (string uS, string uU, string uG) =>
-                Results.Json(UserInfo(UserNamed(uU) is { } u && u.Customer == uG && CustomerOf(u).SSO?.clientId == uS ? u : null)));
+            // The user name and password come in the form body.
+            app.MapPost(Services + "/Uc", (string uG, HttpRequest r) =>
+                Results.Json(UserInfo(UserNamed(r.Form["uU"]) is { } u && u.Customer == uG && u.Password != null && u.Password == r.Form["uS"] ? u : null)));
+            app.MapPost(Services + "/Uc/useSSO", (string uG, HttpRequest r) =>
+                Results.Json(UserInfo(UserNamed(r.Form["uU"]) is { } u && u.Customer == uG && CustomerOf(u).SSO?.clientId == r.Form["uS"] ? u : null)));
             app.MapGet(Services + "/Uc/useNewSSO", () => Data.UseNewSSO ? "true" : "false");
             app.MapGet(Services + "/SSO", (string uG) =>
                 Data.Customers.FirstOrDefault(c => c.AppGUID == uG) is { } c ? Results.Json(c.SSO ?? new Sso()) : Results.NotFound());
@@ -231,8 +233,8 @@ namespace StandIn.Server
                     return Results.Json(new { IsValid = false });
                 return Results.Json(new { t.User.UserName, t.User.GUID, IsValid = true, t.User.EmployeeId, DeviceId = dId, Token = tk, ValidTo = t.ValidTo.ToString("yyyy-MM-ddTHH:mm:ss"), UserId = t.User.GUID });
             });
-            web.MapGet("/Account/LoginApp", (string path, string userN, string userP, HttpContext http) =>
-                Home(http, path, UserNamed(userN) is { } u && u.Password != null && u.Password == userP ? u : null));
+            web.MapPost("/Account/LoginApp", (string path, HttpContext http) =>
+                Home(http, path, UserNamed(http.Request.Form["userN"]) is { } u && u.Password != null && u.Password == http.Request.Form["userP"] ? u : null));
             web.MapGet("/Account/LoginApp2", (string path, string uS, string tk, string dId, HttpContext http) =>
                 Home(http, path, MobileTokens.TryGetValue(tk ?? "", out var t) && t.User == UserNamed(uS) && t.DeviceId == dId && t.ValidTo >= DateTime.Today ? t.User : null));
             // The identity platform's token names the account and the client id it was issued for.
