@@ -10,8 +10,8 @@ using Android.Util;
 
 namespace elraLor
 {
-    [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
     // Firebase hands new tokens to this service too; AlronorFirebaseIDDService keeps them.
+    [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
     public class AlronorFirebaseMessagingService : AlronorFirebaseIDDService
     {
         const string TAG = "AlronorFirebaseMessagingService";
