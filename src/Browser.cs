@@ -21,7 +21,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Android.Graphics;
 using Android.Gms.Extensions;
-using Android.Graphics.Drawables;
 using elraLor.Service;
 namespace elraLor
 {

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Net;
 using Android.OS;
-using Android.Preferences;
 using Android.Util;
 using AndroidX.Core.SplashScreen;
 using Microsoft.Maui.Networking;

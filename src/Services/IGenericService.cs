@@ -1,6 +1,5 @@
 using Android.Content;
 using Microsoft.Identity.Client;
-using Java.Security;
 
 namespace elraLor.Services
 {

@@ -1,7 +1,6 @@
 using Android.OS;
 using Newtonsoft.Json;
 using elraLor.Helpers;
-using static Java.Util.Jar.Attributes;
 
 namespace elraLor.Services
 {

@@ -193,16 +193,6 @@ namespace Android.Graphics
     }
 }
 
-namespace Android.Graphics.Drawables
-{
-    public class Drawable : Java.Lang.Object { }
-}
-
-namespace Android.Preferences
-{
-    public class PreferenceManager : Java.Lang.Object { }
-}
-
 namespace Android.Media
 {
     public enum RingtoneType { Notification = 2 }

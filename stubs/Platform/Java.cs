@@ -95,16 +95,6 @@ namespace Java.Util
     }
 }
 
-namespace Java.Util.Jar
-{
-    public class Attributes : Java.Lang.Object { }
-}
-
-namespace Java.Security
-{
-    public class Key : Java.Lang.Object { }
-}
-
 namespace Java.Interop
 {
     [AttributeUsage(AttributeTargets.Method)]
