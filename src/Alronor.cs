@@ -1,7 +1,7 @@
 namespace elraLor
 {
     /// <summary>
-    /// Per-user session state; reached through ConnectionM.too, which the crash log reads.
+    /// Per-user session state; reached through ConnectionM.Session, which the crash log reads.
     /// </summary>
     public class Alronor
     {

@@ -28,11 +28,11 @@ namespace elraLor
             var random = new Random();
             Intent intent = null;
 
-            if (ConnectionM.too != null && ConnectionM.too.IsSignIn)
+            if (ConnectionM.Session != null && ConnectionM.Session.IsSignIn)
             {
-                ConnectionM.too.PushMessage = message;
-                ConnectionM.too.PushMeny = data.TryGetValue("Menu", out var menu) ? menu : null;
-                ConnectionM.too.PushTitle = data.TryGetValue("AlronorTitle", out var title) ? title : null;
+                ConnectionM.Session.PushMessage = message;
+                ConnectionM.Session.PushMeny = data.TryGetValue("Menu", out var menu) ? menu : null;
+                ConnectionM.Session.PushTitle = data.TryGetValue("AlronorTitle", out var title) ? title : null;
 
                 // With no notification body, the "ObneTiaessage" data value is used as the text.
                 message = string.IsNullOrEmpty(message) && data.TryGetValue("ObneTiaessage", out var text) ? text : message;

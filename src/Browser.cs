@@ -68,7 +68,7 @@ namespace elraLor
             talnonixError = "progress.show()";
             try
             {
-                if (ConnectionM.too == null)
+                if (ConnectionM.Session == null)
                 {
                     Intent intent = new Intent(this, typeof(MainActivity));
                     intent.AddFlags(ActivityFlags.ResetTaskIfNeeded);
@@ -78,7 +78,7 @@ namespace elraLor
                 {
                     talnonixError = "B1";
                     TalnonixWebViewClient wvc = new TalnonixWebViewClient(progress, this, this, _preferencesService, _SSOService);
-                    if (ConnectionM.too != null)
+                    if (ConnectionM.Session != null)
                     {
                         SetContentView(Resource.Layout.mainbrowserEmployee);
                     }
@@ -169,7 +169,7 @@ namespace elraLor
                     CookieManager.Instance.SetAcceptThirdPartyCookies(web, true);
 
                     talnonixError = "B10";
-                    if (ConnectionM.RestorePassword && !(ConnectionM.too.IsSignIn))
+                    if (ConnectionM.RestorePassword && !(ConnectionM.Session.IsSignIn))
                     {
                         talnonixError = "StatusBarHandler.SetLightStatusBar(ActionBar, Window);";
                         StatusBarHandler.SetLightStatusBar(ActionBar, Window);
@@ -179,7 +179,7 @@ namespace elraLor
                         string url = ConnectionM.Href + "/Login/Restore?culture=" + lang.Name + "&mobilePath=" + ConnectionM.Href + "/" + ConnectionM.MobilePath;
 
                         // Load the dialog into our webview
-                        talnonixError = "ConnectionM.RestorePassword && !ConnectionM.too.IsSignIn web.LoadUrl(url);";
+                        talnonixError = "ConnectionM.RestorePassword && !ConnectionM.Session.IsSignIn web.LoadUrl(url);";
                         web.LoadUrl(url);
                         talnonixError = "progress.hide1";
                         this.progress.hide();
@@ -200,7 +200,7 @@ namespace elraLor
                         }
 
                     }
-                    else if (ConnectionM.too.IsSignIn)
+                    else if (ConnectionM.Session.IsSignIn)
                     {
                         // Backward compatibility for 2 step signin, remember AfterLogin
                         if (ConnectionM.RememberMe && ConnectionM.MobilePath == "alronor.Mobile.EmployeeAppV2")
@@ -210,7 +210,7 @@ namespace elraLor
 
                         if (ConnectionM.AutoLogin)
                         {
-                            startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp2?uS=" + WebUtility.UrlEncode(ConnectionM.too.UserName) + "&tk=" + WebUtility.UrlEncode(ConnectionM.UserToken) + "&dId=" + ConnectionM.DeviceId;
+                            startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp2?uS=" + WebUtility.UrlEncode(ConnectionM.Session.UserName) + "&tk=" + WebUtility.UrlEncode(ConnectionM.UserToken) + "&dId=" + ConnectionM.DeviceId;
                             talnonixError = "ConnectionM.AutoLogin web.LoadUrl(startUrl);";
                             web.LoadUrl(startUrl, startHeaders);
                             _web = web;
@@ -221,8 +221,8 @@ namespace elraLor
                             talnonixError = "web.LoadUrl3";
                             // The password goes in the form body, with the verification token that a
                             // post carries instead of the header.
-                            web.PostUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp", System.Text.Encoding.UTF8.GetBytes("userN=" + WebUtility.UrlEncode(ConnectionM.too.UserName)
-                                + "&userP=" + WebUtility.UrlEncode(ConnectionM.too.getPass) + "&__RequestVerificationToken=" + WebUtility.UrlEncode(ConnectionM.VerificationToken)));
+                            web.PostUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp", System.Text.Encoding.UTF8.GetBytes("userN=" + WebUtility.UrlEncode(ConnectionM.Session.UserName)
+                                + "&userP=" + WebUtility.UrlEncode(ConnectionM.Session.getPass) + "&__RequestVerificationToken=" + WebUtility.UrlEncode(ConnectionM.VerificationToken)));
                             _web = web;
                             startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Home/Index";
                         }
@@ -344,28 +344,28 @@ namespace elraLor
         }
         async void setUserTokenFirebase()
         {
-            if (string.IsNullOrEmpty(ConnectionM.too.UserGUID))
+            if (string.IsNullOrEmpty(ConnectionM.Session.UserGUID))
             {
                 var UserGUIDTemp = Microsoft.Maui.Storage.Preferences.Get("UserId", null);
-                ConnectionM.too.UserGUID = string.IsNullOrEmpty(UserGUIDTemp) ? "" : UserGUIDTemp;
+                ConnectionM.Session.UserGUID = string.IsNullOrEmpty(UserGUIDTemp) ? "" : UserGUIDTemp;
             }
             if (ConnectionM.token != null)
             {
                 if (ConnectionM.token != "")
                 {
 
-                    _token.saveTokenAlronor(ConnectionM.token, ConnectionM.too.UserGUID);
+                    _token.saveTokenAlronor(ConnectionM.token, ConnectionM.Session.UserGUID);
                 }
                 else
                 {
                     var t = await FirebaseMessaging.Instance.GetToken();
-                    _token.saveTokenAlronor(t.ToString(), ConnectionM.too.UserGUID);
+                    _token.saveTokenAlronor(t.ToString(), ConnectionM.Session.UserGUID);
                 }
             }
             else
             {
                 var t = await FirebaseMessaging.Instance.GetToken();
-                _token.saveTokenAlronor(t.ToString(), ConnectionM.too.UserGUID);
+                _token.saveTokenAlronor(t.ToString(), ConnectionM.Session.UserGUID);
             }
         }
         public async void InitAddEvent(WebView view, Context c)
@@ -375,24 +375,24 @@ namespace elraLor
                 var request = "";
                 List<CalendarInfo> calendarInfo = new List<CalendarInfo>();
                 string phoneModel = Android.OS.Build.Model;
-                if (ConnectionM.too.EmployeeId == 0)
+                if (ConnectionM.Session.EmployeeId == 0)
                 {
                     var alronor = _preferencesService.RetrieveAlroNorObject();
-                    ConnectionM.too.EmployeeId = alronor.EmployeeId;
+                    ConnectionM.Session.EmployeeId = alronor.EmployeeId;
                 }
-                if (ConnectionM.UseSSO && ConnectionM.too.EmployeeId == 0)
+                if (ConnectionM.UseSSO && ConnectionM.Session.EmployeeId == 0)
                 {
-                    request = $"{ConnectionM.Href}/alronor.Mobile.Services/api/Calendar/GetSSO?userName={WebUtility.UrlEncode(ConnectionM.too.UserName)}&phoneModel={phoneModel}";
+                    request = $"{ConnectionM.Href}/alronor.Mobile.Services/api/Calendar/GetSSO?userName={WebUtility.UrlEncode(ConnectionM.Session.UserName)}&phoneModel={phoneModel}";
                 }
                 else
                 {
-                    request = ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar?employeeId=" + ConnectionM.too.EmployeeId.ToString() + "&phoneModel=" + phoneModel;
+                    request = ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar?employeeId=" + ConnectionM.Session.EmployeeId.ToString() + "&phoneModel=" + phoneModel;
                 }
                 string eventId = "";
 
                 HttpClient pclient = HttpClientHelper.GetClient();
                 pclient.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.too.JWTToken);
+                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.Session.JWTToken);
 
 
                 HttpResponseMessage hResponse = await pclient.GetAsync(request);
@@ -417,7 +417,7 @@ namespace elraLor
                                 {
                                     int rows = view.Context.ContentResolver.Delete(eventUriDel, null, null);
                                 }
-                                calendarInfo.Add(new CalendarInfo { ActionId = 0, CalendarEventId = element.CalendarEventId, EmployeeId = ConnectionM.too.EmployeeId, PhoneModel = phoneModel });
+                                calendarInfo.Add(new CalendarInfo { ActionId = 0, CalendarEventId = element.CalendarEventId, EmployeeId = ConnectionM.Session.EmployeeId, PhoneModel = phoneModel });
                                 talnonixError = "cal.3";
                             }
                         }
@@ -479,7 +479,7 @@ namespace elraLor
 
                                 eventId = eventUri.LastPathSegment;
 
-                                calendarInfo.Add(new CalendarInfo { ActionId = element.ActionId, CalendarEventId = eventId, EmployeeId = ConnectionM.too.EmployeeId, PhoneModel = phoneModel });
+                                calendarInfo.Add(new CalendarInfo { ActionId = element.ActionId, CalendarEventId = eventId, EmployeeId = ConnectionM.Session.EmployeeId, PhoneModel = phoneModel });
                                 talnonixError = "cal.9";
 
                             }
@@ -540,7 +540,7 @@ namespace elraLor
 
         protected override void OnResume()
         {
-            if (ConnectionM.too == null || ConnectionM.too.IsSignIn == false)
+            if (ConnectionM.Session == null || ConnectionM.Session.IsSignIn == false)
             {
                 if (!ConnectionM.RestorePassword)
                 {
@@ -787,7 +787,7 @@ namespace elraLor
                     _SSOService.ssoLogout();
                 }
                 _preferencesService.DeleteUserToken();
-                ConnectionM.too.IsSignIn = false;
+                ConnectionM.Session.IsSignIn = false;
                 if (_context != null)
                 {
                     var intent = new Intent(_context, typeof(FirstPageMultiSignIn));

@@ -15,7 +15,7 @@ public static class ConnectionM
     /// <summary>
     /// Null before sign-in; readers such as CrashlyticsHandler check for it.
     /// </summary>
-    public static Alronor? too { get; set; }
+    public static Alronor? Session { get; set; }
     public static string? GUIDFromLink { get; set; }
     public static bool RestorePassword { get; set; }
     public static bool AutoLogin { get; set; }

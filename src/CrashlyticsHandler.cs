@@ -53,10 +53,10 @@ public static class CrashlyticsHandler
         LogPropertyIfNotNullOrEmpty("MobilePath", ConnectionM.MobilePath);
         LogPropertyIfNotNullOrEmpty("DeviceId", ConnectionM.DeviceId);
         
-        // Guarded because too may not be set before sign-in.
-        if (ConnectionM.too != null)
+        // Guarded because Session may not be set before sign-in.
+        if (ConnectionM.Session != null)
         {
-            LogPropertyIfNotNullOrEmpty("UserName", ConnectionM.too.UserName);
+            LogPropertyIfNotNullOrEmpty("UserName", ConnectionM.Session.UserName);
         }
     }
 

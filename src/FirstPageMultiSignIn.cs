@@ -75,17 +75,17 @@ namespace elraLor
                 MainActivity._guidFromLink = null;
 
                 talnonixError = @"RetrieveAlroNorObject";
-                var too = _preferencesService.RetrieveAlroNorObject();
+                var savedAlronor = _preferencesService.RetrieveAlroNorObject();
 
-                talnonixError = @"ConnectionM.too ??= new Alronor();";
-                // Makes sure ConnectionM.too exists before the IsAdmin checks and assignments
+                talnonixError = @"ConnectionM.Session ??= new Alronor();";
+                // Makes sure ConnectionM.Session exists before the IsAdmin checks and assignments
                 // below.
-                ConnectionM.too ??= new Alronor();
+                ConnectionM.Session ??= new Alronor();
 
-                // The && binds first, so this reads (too != null && too.IsAdmin) || isAdmin.
-                if (too != null && too.IsAdmin || isAdmin)
+                // The && binds first, so this reads (savedAlronor != null && savedAlronor.IsAdmin) || isAdmin.
+                if (savedAlronor != null && savedAlronor.IsAdmin || isAdmin)
                 {
-                    ConnectionM.too.IsAdmin = true;
+                    ConnectionM.Session.IsAdmin = true;
                 }
 
                 talnonixError = @"Resource.Layout.FirstPageMultiSignIn";
@@ -107,11 +107,11 @@ namespace elraLor
 
                 // Administrators get the password inputs plus a customer picker. Everyone else
                 // goes through the SSO branch and may get the password inputs.
-                if (ConnectionM.too.IsAdmin)
+                if (ConnectionM.Session.IsAdmin)
                 {
                     SetUpViewButtonsAndInputs();
 
-                    if (ConnectionM.too.IsAdmin)
+                    if (ConnectionM.Session.IsAdmin)
                     {
                         isAdmin = true;
                         talnonixError = @"F5";

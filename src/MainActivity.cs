@@ -179,26 +179,26 @@ namespace elraLor
                     {
                         var value = Intent.Extras.GetString(key);
                         Log.Debug("MainAct", "Key: {0} Value: {1}", key, value);
-                        if (ConnectionM.too != null && ConnectionM.too.IsSignIn)
+                        if (ConnectionM.Session != null && ConnectionM.Session.IsSignIn)
                         {
                             if (key.ToLower() == "Menu".ToLower())
                             {
-                                ConnectionM.too.PushMeny = value;
+                                ConnectionM.Session.PushMeny = value;
                             }
                             if (key.ToLower() == "AlronorTitle".ToLower())
                             {
-                                ConnectionM.too.PushTitle = value;
+                                ConnectionM.Session.PushTitle = value;
                             }
                             if (key.ToLower() == "ObneTiaessage".ToLower())
                             {
-                                ConnectionM.too.PushMessage = value;
+                                ConnectionM.Session.PushMessage = value;
                             }
                         }
                     }
 
                     // A signed-in user goes straight to the browser. Otherwise the saved customer
                     // is looked up again.
-                    if (ConnectionM.too != null && ConnectionM.too.IsSignIn)
+                    if (ConnectionM.Session != null && ConnectionM.Session.IsSignIn)
                     {
                         Intent intent = new Intent(this, typeof(Browser));
                         StartActivity(intent);

@@ -13,7 +13,7 @@ public class PushAndSsoTests
         Assert.Equal(phone.Device.PushToken, phone.Server.PushTokens["6c1d2e3f-0101"]);
         phone.Device.Push("You have a new shift", Data);
         Assert.Contains("Notification 1: Alronor: You have a new shift", phone.Screen);
-        Assert.Equal(("Schedule", "New shift"), (ConnectionM.too.PushMeny, ConnectionM.too.PushTitle));
+        Assert.Equal(("Schedule", "New shift"), (ConnectionM.Session.PushMeny, ConnectionM.Session.PushTitle));
         phone.Device.Background();
         phone.Device.TapNotification(1);
         Assert.StartsWith("[Browser]", phone.Screen);

@@ -104,11 +104,11 @@ namespace elraLor.Services
                                     alronor.IsAdmin = true;
                                 }
 
-                                ConnectionM.too = alronor;
+                                ConnectionM.Session = alronor;
                                 ConnectionM.DeviceId = item.DeviceId;
                                 ConnectionM.UserToken = item.Token;
                                 // The session is fully set only here; every earlier return leaves
-                                // ConnectionM.too unchanged.
+                                // ConnectionM.Session unchanged.
                                 ConnectionM.AutoLogin = true;
 
                                 return true;

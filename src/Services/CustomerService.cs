@@ -58,7 +58,7 @@ namespace elraLor.Services
             // had before.
             if (customer.Name.Contains("Talnonix"))
             {
-                ConnectionM.too = new Alronor()
+                ConnectionM.Session = new Alronor()
                 {
                     IsAdmin = true
                 };
@@ -76,7 +76,7 @@ namespace elraLor.Services
                 ConnectionM.GUID = customer.AppGUID;
                 ConnectionM.Href = customer.Href;
                 ConnectionM.MobilePath = customer.MobileAppPath;
-                ConnectionM.too = alronor;
+                ConnectionM.Session = alronor;
                 ConnectionM.NetCore = customer.NetCore;
             }
         }

@@ -70,7 +70,7 @@ namespace elraLor.Services
             if (result != null)
             {
                 ConnectionM.AccessTokenSSO = result.AccessToken;
-                ConnectionM.too = new Alronor { IsSignIn = true, UserName = result.Account.Username, IsAdmin = ConnectionM.too.IsAdmin };
+                ConnectionM.Session = new Alronor { IsSignIn = true, UserName = result.Account.Username, IsAdmin = ConnectionM.Session.IsAdmin };
                 ConnectionM.ConnectingSSO = true;
             }
             return result;

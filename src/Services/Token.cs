@@ -93,9 +93,9 @@ namespace elraLor.Services
         {
             var serviceUrlAddMember = ConnectionM.Href + "/alronor.Mobile.Services/api/LogU?deviceType=" + "AndroidFirebase" + "&tokenStr=" + token + "&uG=" + userGUID;
             var client = HttpClientHelper.GetClient();
-            if (ConnectionM.too.JWTToken != null)
+            if (ConnectionM.Session.JWTToken != null)
             {
-                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.too.JWTToken);
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ConnectionM.Session.JWTToken);
             }
             var response = client.GetAsync(serviceUrlAddMember).GetAwaiter().GetResult();
             if (response.IsSuccessStatusCode)

@@ -22,7 +22,7 @@ namespace elraLor.Services
             var isValid = true;
             HttpResponseMessage response = GetUser(userName, password, useSSO);
             var status = "FPM checkUser response" + response.StatusCode.ToString();
-            ConnectionM.too.IsAdmin = isAdmin;
+            ConnectionM.Session.IsAdmin = isAdmin;
 
             if (response.IsSuccessStatusCode)
             {
@@ -30,17 +30,17 @@ namespace elraLor.Services
                 if (_user != null && _user.IsValid)
                 {
                     Customer tempCustomer = null;
-                    if (ConnectionM.too.IsAdmin)
+                    if (ConnectionM.Session.IsAdmin)
                     {
                         tempCustomer = _cust;
                     }
                     else
                     {
-                        tempCustomer = ConnectionM.too.CustObj;
+                        tempCustomer = ConnectionM.Session.CustObj;
                     }
-                    ConnectionM.too = new Alronor { IsSignIn = true, CustObj = tempCustomer, getPass = password, UserName = _user.UserName, UserGUID = _user.GUID, EmployeeId = _user.EmployeeId, IsAdmin = ConnectionM.too.IsAdmin, JWTToken = _user.JWTToken };
+                    ConnectionM.Session = new Alronor { IsSignIn = true, CustObj = tempCustomer, getPass = password, UserName = _user.UserName, UserGUID = _user.GUID, EmployeeId = _user.EmployeeId, IsAdmin = ConnectionM.Session.IsAdmin, JWTToken = _user.JWTToken };
                     //Save alronor object UserName, IsAdmin, EmployeeId, GUID
-                    _preferencesService.SaveAlroNorObject(userName, isAdmin, ConnectionM.too.EmployeeId, _user.GUID);
+                    _preferencesService.SaveAlroNorObject(userName, isAdmin, ConnectionM.Session.EmployeeId, _user.GUID);
                 }
                 else
                 {
@@ -58,12 +58,12 @@ namespace elraLor.Services
         public void RememberMe()
         {
             //Post the user to get a mobile token and save it in preferences.
-            PostUser(ConnectionM.too.UserName);
+            PostUser(ConnectionM.Session.UserName);
 
             //Get from preferences
             var retVal_list = _preferencesService.RetrieveUserTokenLogin();
 
-            ConnectionM.too.IsSignIn = true;
+            ConnectionM.Session.IsSignIn = true;
             if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.Token))
             {
                 ConnectionM.DeviceId = retVal_list.DeviceId;
@@ -77,7 +77,7 @@ namespace elraLor.Services
 
             if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.UserName))
             {
-                ConnectionM.too.UserName = retVal_list.UserName;
+                ConnectionM.Session.UserName = retVal_list.UserName;
             }
         }
 
@@ -121,7 +121,7 @@ namespace elraLor.Services
                     userInfo = JsonConvert.DeserializeObject<User>(content);
 
                     placeHolder = nameof(_preferencesService.SaveUserInfoToken);
-                    _preferencesService.SaveUserInfoToken(userInfo.Token, userInfo.ValidTo, userInfo.DeviceId, userInfo.UserId, userName, ConnectionM.too.JWTToken);
+                    _preferencesService.SaveUserInfoToken(userInfo.Token, userInfo.ValidTo, userInfo.DeviceId, userInfo.UserId, userName, ConnectionM.Session.JWTToken);
                 }
                 return userInfo;
             }
