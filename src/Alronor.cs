@@ -49,7 +49,7 @@ namespace elraLor
         /// <summary>
         /// Holds the stored password in plain memory for the length of the session.
         /// </summary>
-        public string getPass
+        public string Password
         {
             get => g_Password;
             set => g_Password = value;

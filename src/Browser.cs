@@ -154,7 +154,7 @@ namespace elraLor
                         }
                         filePickerIntent.SetType("image/*");
 
-                        Intent chooserIntent = Intent.CreateChooser(filePickerIntent, StringExtension.TT(Resource.String.file_chooser));
+                        Intent chooserIntent = Intent.CreateChooser(filePickerIntent, StringExtension.GetString(Resource.String.file_chooser));
                         chooserIntent.PutExtra(Intent.ExtraInitialIntents, new Android.OS.IParcelable[] { i });
 
                         StartActivityForResult(chooserIntent, FileChooserRequestCode);
@@ -222,7 +222,7 @@ namespace elraLor
                             // The password goes in the form body, with the verification token that a
                             // post carries instead of the header.
                             web.PostUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Account/LoginApp", System.Text.Encoding.UTF8.GetBytes("userN=" + WebUtility.UrlEncode(ConnectionM.Session.UserName)
-                                + "&userP=" + WebUtility.UrlEncode(ConnectionM.Session.getPass) + "&__RequestVerificationToken=" + WebUtility.UrlEncode(ConnectionM.VerificationToken)));
+                                + "&userP=" + WebUtility.UrlEncode(ConnectionM.Session.Password) + "&__RequestVerificationToken=" + WebUtility.UrlEncode(ConnectionM.VerificationToken)));
                             _web = web;
                             startUrl = ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Home/Index";
                         }
@@ -283,8 +283,8 @@ namespace elraLor
                 }
                 else
                 {
-                    var permissionText = StringExtension.TT(Resource.String.app_inactivityInfoText);
-                    var permissionDenyText = StringExtension.TT(Resource.String.permissionDenyText);
+                    var permissionText = StringExtension.GetString(Resource.String.app_inactivityInfoText);
+                    var permissionDenyText = StringExtension.GetString(Resource.String.permissionDenyText);
                     DialogHandler.ShowPushDialog(this, permissionText, permissionDenyText);
                 }
             }
@@ -490,14 +490,14 @@ namespace elraLor
                     }
 
                     await pclient.PostAsync(ConnectionM.Href + "/alronor.Mobile.Services/api/Calendar", new StringContent(JsonConvert.SerializeObject(calendarInfo), System.Text.Encoding.UTF8, "application/json"));
-                    var eventText = StringExtension.TT(Resource.String.added_to_calendar);
+                    var eventText = StringExtension.GetString(Resource.String.added_to_calendar);
                     DialogHandler.ShowPushDialog(c, "AlroNor", eventText);
 
                 }
                 else
                 {
 
-                    var eventText = StringExtension.TT(Resource.String.added_to_calendar_empty);
+                    var eventText = StringExtension.GetString(Resource.String.added_to_calendar_empty);
                     DialogHandler.ShowPushDialog(c, "AlroNor", eventText);
 
                 }
@@ -506,13 +506,13 @@ namespace elraLor
             {
                 if (ex.ToString().Contains("Permission Denial"))
                 {
-                    var permissionText = StringExtension.TT(Resource.String.app_inactivityInfoText);
-                    var permissionDenyText = StringExtension.TT(Resource.String.permissionDenyText);
+                    var permissionText = StringExtension.GetString(Resource.String.app_inactivityInfoText);
+                    var permissionDenyText = StringExtension.GetString(Resource.String.permissionDenyText);
                     DialogHandler.ShowPushDialog(c, permissionText, permissionDenyText);
                 }
                 else
                 {
-                    var calendarExceptionText = StringExtension.TT(Resource.String.calendarExceptionText);
+                    var calendarExceptionText = StringExtension.GetString(Resource.String.calendarExceptionText);
                     DialogHandler.ShowPushDialog(c, "AlroNor", calendarExceptionText);
                 }
                 CrashlyticsHandler.LogException(ex, talnonixError);

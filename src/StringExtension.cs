@@ -6,12 +6,11 @@ namespace elraLor
     public static class StringExtension
     {
         /// <summary>
-        /// Takes a string resource id, despite the parameter name, and looks it up through the
-        /// application context.
+        /// Looks a string resource id up through the application context.
         /// </summary>
-        public static string TT(this int str)
+        public static string GetString(this int resourceId)
         {
-            return Android.App.Application.Context.GetString(str);
+            return Android.App.Application.Context.GetString(resourceId);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace elraLor.Services
                     {
                         tempCustomer = ConnectionM.Session.CustObj;
                     }
-                    ConnectionM.Session = new Alronor { IsSignIn = true, CustObj = tempCustomer, getPass = password, UserName = _user.UserName, UserGUID = _user.GUID, EmployeeId = _user.EmployeeId, IsAdmin = ConnectionM.Session.IsAdmin, JWTToken = _user.JWTToken };
+                    ConnectionM.Session = new Alronor { IsSignIn = true, CustObj = tempCustomer, Password = password, UserName = _user.UserName, UserGUID = _user.GUID, EmployeeId = _user.EmployeeId, IsAdmin = ConnectionM.Session.IsAdmin, JWTToken = _user.JWTToken };
                     //Save alronor object UserName, IsAdmin, EmployeeId, GUID
                     _preferencesService.SaveAlroNorObject(userName, isAdmin, ConnectionM.Session.EmployeeId, _user.GUID);
                 }
