@@ -31,23 +31,23 @@ namespace elraLor.Services
                 HttpResponseMessage response = _genericService.FetchCustomer(guid);
                 if (response.IsSuccessStatusCode)
                 {
-                    var customer = response.Content.ReadAsStringAsync().Result;
-                    var customers = JsonConvert.DeserializeObject<Customer>(customer);
-                    if (customers != null)
+                    var customerJson = response.Content.ReadAsStringAsync().Result;
+                    var customer = JsonConvert.DeserializeObject<Customer>(customerJson);
+                    if (customer != null)
                     {
                         // The customer's connection data is stored even when the user check later
                         // fails, so the splash can still pick a sign-in screen.
-                        if (!string.IsNullOrEmpty(customers.Href) && !string.IsNullOrEmpty(customers.AppGUID) && !string.IsNullOrEmpty(customers.MobileAppPath))
+                        if (!string.IsNullOrEmpty(customer.Href) && !string.IsNullOrEmpty(customer.AppGUID) && !string.IsNullOrEmpty(customer.MobileAppPath))
                         {
-                            ConnectionM.GUID = customers.AppGUID;
-                            ConnectionM.Href = customers.Href;
-                            ConnectionM.MobilePath = customers.MobileAppPath;
-                            ConnectionM.NetCore = customers.NetCore;
+                            ConnectionM.GUID = customer.AppGUID;
+                            ConnectionM.Href = customer.Href;
+                            ConnectionM.MobilePath = customer.MobileAppPath;
+                            ConnectionM.NetCore = customer.NetCore;
                         }
                     }
                     // A null customer makes UpdateModel throw on its first check; the exception is
                     // caught there and gives false.
-                    return UpdateModel(customers, fetchDataFromPhone);
+                    return UpdateModel(customer, fetchDataFromPhone);
                 }
             }
             catch (Exception ex)
@@ -58,13 +58,13 @@ namespace elraLor.Services
             return false;
         }
 
-        public bool UpdateModel(Customer customers, User fetchDataFromPhone)
+        public bool UpdateModel(Customer customer, User fetchDataFromPhone)
         {
             try
             {
                 // Only customers on the "alronor.Mobile.EmployeeAppV2" path with a stored ValidTo
                 // can sign in automatically.
-                if (!string.IsNullOrEmpty(customers.MobileAppPath) && customers.MobileAppPath == "alronor.Mobile.EmployeeAppV2" && fetchDataFromPhone != null && !string.IsNullOrEmpty(fetchDataFromPhone.ValidTo))
+                if (!string.IsNullOrEmpty(customer.MobileAppPath) && customer.MobileAppPath == "alronor.Mobile.EmployeeAppV2" && fetchDataFromPhone != null && !string.IsNullOrEmpty(fetchDataFromPhone.ValidTo))
                 {
                     // Unlike the splash check, the time part is kept, but midnight today still
                     // counts as valid.
@@ -73,40 +73,39 @@ namespace elraLor.Services
 
                     if (validDate >= todaysDate)
                     {
-                        var userinfo = _fetchDataFromMobile.FetchUserInfo(customers, fetchDataFromPhone);
+                        var userinfo = _fetchDataFromMobile.FetchUserInfo(customer, fetchDataFromPhone);
 
                         if (userinfo != null)
                         {
-                            UserInfo item = (UserInfo)userinfo;
-                            if (item.IsValid)
+                            if (userinfo.IsValid)
                             {
                                 Alronor alronor = new Alronor();
 
                                 // Renewed token data is saved before the session is built, keeping
                                 // the JWT from the phone.
-                                _preferencesService.SaveUserInfoToken(item.Token, item.ValidTo, item.DeviceId, item.UserId, item.UserName, fetchDataFromPhone.JWTToken);
+                                _preferencesService.SaveUserInfoToken(userinfo.Token, userinfo.ValidTo, userinfo.DeviceId, userinfo.UserId, userinfo.UserName, fetchDataFromPhone.JWTToken);
 
                                 alronor.IsSignIn = true;
-                                alronor.CustObj = customers;
-                                alronor.UserName = item.UserName;
-                                alronor.UserGUID = item.UserId;
-                                alronor.EmployeeId = item.EmployeeId;
+                                alronor.CustObj = customer;
+                                alronor.UserName = userinfo.UserName;
+                                alronor.UserGUID = userinfo.UserId;
+                                alronor.EmployeeId = userinfo.EmployeeId;
                                 alronor.JWTToken = fetchDataFromPhone.JWTToken;
-                                ConnectionM.GUID = customers.AppGUID;
-                                ConnectionM.Href = customers.Href;
-                                ConnectionM.MobilePath = customers.MobileAppPath;
-                                ConnectionM.NetCore = customers.NetCore;
+                                ConnectionM.GUID = customer.AppGUID;
+                                ConnectionM.Href = customer.Href;
+                                ConnectionM.MobilePath = customer.MobileAppPath;
+                                ConnectionM.NetCore = customer.NetCore;
 
                                 // Customer names that contain "Talnonix" mark the session as
                                 // admin; Name must not be null.
-                                if (customers.Name.Contains("Talnonix"))
+                                if (customer.Name.Contains("Talnonix"))
                                 {
                                     alronor.IsAdmin = true;
                                 }
 
                                 ConnectionM.Session = alronor;
-                                ConnectionM.DeviceId = item.DeviceId;
-                                ConnectionM.UserToken = item.Token;
+                                ConnectionM.DeviceId = userinfo.DeviceId;
+                                ConnectionM.UserToken = userinfo.Token;
                                 // The session is fully set only here; every earlier return leaves
                                 // ConnectionM.Session unchanged.
                                 ConnectionM.AutoLogin = true;

@@ -6,6 +6,6 @@ namespace elraLor.Services
     public interface IAutoLoginService
     {
         bool AutoLogin(string guid, User fetchDataFromPhone);
-        bool UpdateModel(Customer customers, User fetchDataFromPhone);
+        bool UpdateModel(Customer customer, User fetchDataFromPhone);
     }
 }

@@ -10,14 +10,13 @@ namespace elraLor.Services
     {
         public HttpResponseMessage SetAntiForgeryToken()
         {
-            if (ConnectionM.NetCore != null && ConnectionM.NetCore.ToString().ToLower() == "True".ToLower())
+            if (ConnectionM.NetCore != null && ConnectionM.NetCore.ToLower() == "true")
             {
                 try
                 {
-                    using HttpClient log0ff = new HttpClient();
-                    var responseLog0ff = new HttpRequestMessage(HttpMethod.Get, String.Format("{0}/{1}/Account/LogOff", ConnectionM.Href, ConnectionM.MobilePath));
-                    var task0 = log0ff.SendAsync(responseLog0ff).GetAwaiter();
-                    using var response0 = task0.GetResult();
+                    using HttpClient logOffClient = new HttpClient();
+                    var logOffRequest = new HttpRequestMessage(HttpMethod.Get, String.Format("{0}/{1}/Account/LogOff", ConnectionM.Href, ConnectionM.MobilePath));
+                    using var logOffResponse = logOffClient.SendAsync(logOffRequest).GetAwaiter().GetResult();
                 }
                 catch (Exception)
                 {
@@ -31,12 +30,11 @@ namespace elraLor.Services
                     {
                         CookieContainer = new System.Net.CookieContainer()
                     });
-                    var task = client.GetAsync(loginURL).GetAwaiter();
-                    var responseMail = task.GetResult();
+                    var loginResponse = client.GetAsync(loginURL).GetAwaiter().GetResult();
 
-                    if (responseMail.IsSuccessStatusCode)
+                    if (loginResponse.IsSuccessStatusCode)
                     {
-                        responseMail.Headers.TryGetValues("Set-Cookie", out var cookies);
+                        loginResponse.Headers.TryGetValues("Set-Cookie", out var cookies);
                         var antiForgeryCookie = cookies?.FirstOrDefault(cookie => cookie.StartsWith(".AspNetCore.Antiforgery.", StringComparison.OrdinalIgnoreCase));
                         if (!string.IsNullOrEmpty(antiForgeryCookie))
                         {
@@ -58,9 +56,8 @@ namespace elraLor.Services
                             }
                         }
 
-                        var bodyResponse = responseMail.Content.ReadAsStringAsync().GetAwaiter();
                         var regex = new System.Text.RegularExpressions.Regex("<input[^>]+name\\s*=\\s*[\"']?\\s*__RequestVerificationToken\\s*[\"']?[^>]+value\\s*=\\s*[\"']?([^'\"]*)[\"']?[^>]*>");
-                        var match = regex.Match(bodyResponse.GetResult());
+                        var match = regex.Match(loginResponse.Content.ReadAsStringAsync().GetAwaiter().GetResult());
 
                         if (match.Success && match.Groups.Count > 0)
                         {
@@ -71,11 +68,10 @@ namespace elraLor.Services
                     {
                         ConnectionM.AntiForgeryCookie = "";
                     }
-                    return responseMail;
+                    return loginResponse;
                 }
                 catch (Exception tokenException)
                 {
-                    new ArgumentException("SetAntiForgeryToken felrad = SetAntiForgeryToken felrad ");
                     CrashlyticsHandler.LogException(tokenException, "SetAntiForgeryToken GetAsync");
                     return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
                 }

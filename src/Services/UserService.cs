@@ -21,7 +21,6 @@ namespace elraLor.Services
         {
             var isValid = true;
             HttpResponseMessage response = GetUser(userName, password, useSSO);
-            var status = "FPM checkUser response" + response.StatusCode.ToString();
             ConnectionM.Session.IsAdmin = isAdmin;
 
             if (response.IsSuccessStatusCode)
@@ -61,13 +60,13 @@ namespace elraLor.Services
             PostUser(ConnectionM.Session.UserName);
 
             //Get from preferences
-            var retVal_list = _preferencesService.RetrieveUserTokenLogin();
+            var savedUser = _preferencesService.RetrieveUserTokenLogin();
 
             ConnectionM.Session.IsSignIn = true;
-            if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.Token))
+            if (savedUser != null && !string.IsNullOrEmpty(savedUser.Token))
             {
-                ConnectionM.DeviceId = retVal_list.DeviceId;
-                ConnectionM.UserToken = retVal_list.Token;
+                ConnectionM.DeviceId = savedUser.DeviceId;
+                ConnectionM.UserToken = savedUser.Token;
                 ConnectionM.AutoLogin = true;
             }
             else
@@ -75,25 +74,25 @@ namespace elraLor.Services
                 ConnectionM.AutoLogin = false;
             }
 
-            if (retVal_list != null && !string.IsNullOrEmpty(retVal_list.UserName))
+            if (savedUser != null && !string.IsNullOrEmpty(savedUser.UserName))
             {
-                ConnectionM.Session.UserName = retVal_list.UserName;
+                ConnectionM.Session.UserName = savedUser.UserName;
             }
         }
 
         public User PostUser(string userName)
         {
             var userInfo = new User();
-            var placeHolder = "GetDeviceId";
+            var talnonixError = "GetDeviceId";
             var DeviceId = _getDeviceInfo.GetDeviceID();
 
-            placeHolder = "_dbConnection";
+            talnonixError = "_dbConnection";
             var url = new Uri(String.Format("{0}/{1}/Account/CreateMobileToken?uS={2}&dId={3}&delete={4}", ConnectionM.Href, ConnectionM.MobilePath, Uri.EscapeDataString(userName), DeviceId, false));
-            placeHolder = "_dbConnection";
+            talnonixError = "_dbConnection";
 
-            var responseToken = new HttpRequestMessage(HttpMethod.Post, url);
+            var tokenRequest = new HttpRequestMessage(HttpMethod.Post, url);
 
-            var result = _token.SetAntiForgeryToken();
+            _token.SetAntiForgeryToken();
 
             using HttpClient client = new HttpClient(new HttpClientHandler()
             {
@@ -111,24 +110,22 @@ namespace elraLor.Services
                 {
                     client.DefaultRequestHeaders.Add("Cookie", ConnectionM.AntiForgeryCookie);
                 }
-                var task = client.SendAsync(responseToken);
-                var response = task.GetAwaiter().GetResult();
+                var response = client.SendAsync(tokenRequest).GetAwaiter().GetResult();
                 if (response.IsSuccessStatusCode)
                 {
-                    placeHolder = nameof(response.Content.ReadAsStringAsync);
+                    talnonixError = nameof(response.Content.ReadAsStringAsync);
                     var content = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    placeHolder = nameof(JsonConvert.DeserializeObject) + "<" + nameof(User) + ">(content)";
+                    talnonixError = nameof(JsonConvert.DeserializeObject) + "<" + nameof(User) + ">(content)";
                     userInfo = JsonConvert.DeserializeObject<User>(content);
 
-                    placeHolder = nameof(_preferencesService.SaveUserInfoToken);
+                    talnonixError = nameof(_preferencesService.SaveUserInfoToken);
                     _preferencesService.SaveUserInfoToken(userInfo.Token, userInfo.ValidTo, userInfo.DeviceId, userInfo.UserId, userName, ConnectionM.Session.JWTToken);
                 }
                 return userInfo;
             }
             catch (Exception ex)
             {
-                _ = new ArgumentException("Browser.OnCreate PostUser felrad = " + placeHolder, "Browser.OnCreate felrad " + placeHolder + " " + ex.InnerException);
-                CrashlyticsHandler.LogException(ex, placeHolder);
+                CrashlyticsHandler.LogException(ex, talnonixError);
                 return new User();
             }
         }
@@ -144,7 +141,6 @@ namespace elraLor.Services
 
                 var client = HttpClientHelper.GetClient();
                 var response = client.PostAsync(URLReq, credentials).GetAwaiter().GetResult();
-                var status = "FPM checkUser response" + response.StatusCode.ToString();
                 return response;
             }
             catch (Exception ex)
