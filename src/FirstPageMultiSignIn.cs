@@ -24,7 +24,7 @@ namespace elraLor
         public static Context Context;
         Customer _cust;
         readonly string[] Scopes = { "openid" };
-        List<Customer> g_li = new List<Customer>();
+        List<Customer> pickerCustomers = new List<Customer>();
         bool isAdmin;
         /// <summary>
         /// Breadcrumb naming the last step reached. It is updated before each risky call so the
@@ -118,9 +118,10 @@ namespace elraLor
                         var spinner = FindViewById<Spinner>(Resource.Id.spinner);
                         talnonixError = @"spinner.ItemSelected +=";
 
-                        // Fills g_li and returns the picker labels. spinner_ItemSelected reads
-                        // g_li[position - 1], so picker position 0 selects no customer.
-                        string[] items = _customerService.loadListOfCustomer(g_li);
+                        // Fills pickerCustomers and returns the picker labels. spinner_ItemSelected
+                        // reads pickerCustomers[position - 1], so picker position 0 selects no
+                        // customer.
+                        string[] items = _customerService.loadListOfCustomer(pickerCustomers);
 
                         // When the list is empty, no adapter is set, but the selection handler is
                         // still attached below.
@@ -199,8 +200,8 @@ namespace elraLor
 
             talnonixError = @"SetUpViewButtonsAndInput";
 
-            LinearLayout linearVariz = FindViewById<LinearLayout>(Resource.Id.linear);
-            EditText text = FindViewById<EditText>(Resource.Id.txtPass);
+            LinearLayout rememberMeLayout = FindViewById<LinearLayout>(Resource.Id.linear);
+            EditText passwordText = FindViewById<EditText>(Resource.Id.txtPass);
             EditText userNameText = FindViewById<EditText>(Resource.Id.txtUser);
             TextView restorePassLabel = FindViewById<TextView>(Resource.Id.restorePassLabel);
             TextView RestorePasswdLink = FindViewById<TextView>(Resource.Id.RestorePasswdLink);
@@ -211,13 +212,13 @@ namespace elraLor
 
             RestorePasswdLink.Visibility = ViewStates.Visible;
             restorePassLabel.Visibility = ViewStates.Invisible;
-            text.Visibility = ViewStates.Visible;
+            passwordText.Visibility = ViewStates.Visible;
             userNameText.Visibility = ViewStates.Visible;
-            text.ImeOptions = Android.Views.InputMethods.ImeAction.Done;
+            passwordText.ImeOptions = Android.Views.InputMethods.ImeAction.Done;
             // Pressing Done on the keyboard in the password field runs the same path as the
             // sign-in button, through HandleEditorAction.
-            text.EditorAction += HandleEditorAction;
-            linearVariz.Visibility = ViewStates.Visible;
+            passwordText.EditorAction += HandleEditorAction;
+            rememberMeLayout.Visibility = ViewStates.Visible;
             PrivacyPolicyLink.Visibility = ViewStates.Visible;
             signInButton.Visibility = ViewStates.Visible;
 
@@ -312,19 +313,16 @@ namespace elraLor
         }
 
         /// <summary>
-        /// Position 0 is ignored. For example, position 3 loads g_li[2] into ConnectionM and then
-        /// sets up SSO and the login controls for that customer.
+        /// Position 0 is ignored. For example, position 3 loads pickerCustomers[2] into ConnectionM
+        /// and then sets up SSO and the login controls for that customer.
         /// </summary>
         private async void spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
 
-            var spinner = sender as Spinner;
             if (e.Position > 0)
             {
                 int j = e.Position - 1;
-                string toast = string.Format("{0}", spinner.GetItemAtPosition(j));
-
-                Customer cust = g_li[j];
+                Customer cust = pickerCustomers[j];
 
                 ConnectionM.Href = cust.Href;
                 ConnectionM.GUID = cust.AppGUID;
@@ -409,11 +407,11 @@ namespace elraLor
             EditText userNameText = FindViewById<EditText>(Resource.Id.txtUser);
             EditText passWordText = FindViewById<EditText>(Resource.Id.txtPass);
 
-            CheckBox c = (CheckBox)FindViewById(Resource.Id.checkBox2);
+            CheckBox rememberMe = FindViewById<CheckBox>(Resource.Id.checkBox2);
             String userName = userNameText.Text.Trim();
             String password = passWordText.Text.Trim();
             talnonixError = "signInBt";
-            if (c.Checked == true)
+            if (rememberMe.Checked == true)
             {
                 ConnectionM.RememberMe = true;
                 _preferencesService.saveLogin(userName, ConnectionM.Path);

@@ -147,7 +147,7 @@ namespace elraLor
                 asivoerror = $"base.OnCreate(bundle);";
                 base.OnCreate(bundle);
 
-                #region Firelink
+                #region FirebaseDynamicLinks
                 asivoerror = "Intent.Data";
                 if (Intent.Data != null)
                 {
@@ -247,11 +247,8 @@ namespace elraLor
             try
             {
                 bool letTheViewBeChanged = true;
-                Alronor? customer;
-                Customer? customerM;
+                Customer? customer;
                 User currentUser;
-
-                customer = new Alronor();
 
                 if (valLabel != null)
                 {
@@ -262,14 +259,14 @@ namespace elraLor
 
                 if (httpClientRequestResult.IsSuccessStatusCode)
                 {
-                    customerM = JsonConvert.DeserializeObject<Customer>(httpClientRequestResult.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+                    customer = JsonConvert.DeserializeObject<Customer>(httpClientRequestResult.Content.ReadAsStringAsync().GetAwaiter().GetResult());
 
-                    if (customerM != null && customerM.AppGUID != null && customerM.AppGUID.Length > 8)
+                    if (customer != null && customer.AppGUID != null && customer.AppGUID.Length > 8)
                     {
                         currentUser = _preferencesService.RetrieveUserTokenLogin();
 
                         // When UpdateModel returns true, the browser view is started from here.
-                        if (_autoLoginService.UpdateModel(customerM, currentUser))
+                        if (_autoLoginService.UpdateModel(customer, currentUser))
                         {
                             Intent intent = new Intent(this, typeof(Browser));
                             StartActivity(intent);
@@ -278,7 +275,7 @@ namespace elraLor
                             return;
                         }
 
-                        _customerService.setCustomerType(customerM, inputGuidStr);
+                        _customerService.setCustomerType(customer, inputGuidStr);
 
                         var intentResult = new Intent(this, typeof(FirstPageMultiSignIn));
                         intentResult.SetFlags(ActivityFlags.ClearTop);
@@ -315,7 +312,6 @@ namespace elraLor
                 }
                 
                 progress.hide();
-                ArgumentException exception = new ArgumentException("MainActivity.checkCustomer felrad = " + asivoerror, "MainActivity.checkCustomer felrad = " + asivoerror + " " + ex.InnerException);
                 CrashlyticsHandler.LogException(ex, asivoerror);
                 DialogHandler.ShowPushDialog(this, "Error", "Something went wrong. Please Try again");
 

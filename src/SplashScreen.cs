@@ -75,11 +75,11 @@ namespace elraLor
             var uniqueGuid = Microsoft.Maui.Storage.Preferences.Get("Guid", null);
             if (prefs != null)
             {
-                var androidID = prefs.GetString("Guid", null);
+                var myAppGuid = prefs.GetString("Guid", null);
 
-                if (uniqueGuid == null && androidID != null)
+                if (uniqueGuid == null && myAppGuid != null)
                 {
-                    uniqueGuid = androidID;
+                    uniqueGuid = myAppGuid;
                     Microsoft.Maui.Storage.Preferences.Set("Guid", uniqueGuid);
                 }
             }

@@ -17,10 +17,10 @@ namespace elraLor.Services
         }
 
         /// <summary>
-        /// Adds the customers to g_li and returns the names for a picker, with a prompt at index 0,
-        /// so index i matches g_li[i-1].
+        /// Adds the customers to pickerCustomers and returns the names for a picker, with a prompt
+        /// at index 0, so index i matches pickerCustomers[i-1].
         /// </summary>
-        public string[] loadListOfCustomer(List<Customer> g_li)
+        public string[] loadListOfCustomer(List<Customer> pickerCustomers)
         {
             HttpResponseMessage response = _genericService.FetchAllCustomers();
             if (response.IsSuccessStatusCode)
@@ -30,19 +30,19 @@ namespace elraLor.Services
                 var customers = JsonConvert.DeserializeObject<List<Customer>>(custList);
                 if (customers.Count > 0)
                 {
-                    string[] cuflist = new string[customers.Count + 1];
-                    cuflist[0] = "Välj applikation!";
+                    string[] friendlyNames = new string[customers.Count + 1];
+                    friendlyNames[0] = "Välj applikation!";
 
                     var ind = 1;
 
                     foreach (var item in customers)
                     {
-                        cuflist[ind] = item.FriendlyName;
+                        friendlyNames[ind] = item.FriendlyName;
 
-                        g_li.Add(item);
+                        pickerCustomers.Add(item);
                         ind++;
                     }
-                    return cuflist;
+                    return friendlyNames;
 
                 }
             }
@@ -53,7 +53,6 @@ namespace elraLor.Services
 
         public void setCustomerType(Customer customer, string inputGuidStr)
         {
-            Alronor alronor = new Alronor();
             // An admin customer sets only Href; GUID, MobilePath and NetCore keep the values they
             // had before.
             if (customer.Name.Contains("Talnonix"))
@@ -68,7 +67,7 @@ namespace elraLor.Services
             }
             else
             {
-                alronor = new Alronor();
+                var alronor = new Alronor();
                 alronor.CustObj = customer;
                 alronor.IsAdmin = false;
                 Preferences.Set("IsAdmin", false);

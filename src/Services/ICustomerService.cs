@@ -4,7 +4,7 @@ namespace elraLor.Services
 {
     public interface ICustomerService
     {
-        string[] loadListOfCustomer(List<Customer> g_li);
+        string[] loadListOfCustomer(List<Customer> pickerCustomers);
         void setCustomerType(Customer customer, string inputGuidStr);
     }
 }

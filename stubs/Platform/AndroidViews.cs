@@ -186,7 +186,6 @@ namespace Android.Widget
         public ISpinnerAdapter Adapter { get; set; }
         public int SelectedItemPosition { get; private set; }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public Java.Lang.Object GetItemAtPosition(int position) => new JavaValue(Adapter.Items[position]);
         internal void SetSelection(int position)
         {
             if (position == SelectedItemPosition) return;
