@@ -51,7 +51,7 @@ namespace elraLor
             // shared, so every notification points to the same PendingIntent.
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, 100, intent, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable : PendingIntentFlags.OneShot);
             var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-            var notifcationBuilder = new NotificationCompat.Builder(this, "alronor_notification_channel")
+            var notifcationBuilder = new NotificationCompat.Builder(this, Browser.CHANNEL_ID)
                 .SetSmallIcon(Resource.Drawable.notification_icon)
                 .SetContentTitle("Alronor")
                 .SetContentText(message)

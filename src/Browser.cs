@@ -61,10 +61,9 @@ namespace elraLor
             Window.RequestFeature(WindowFeatures.NoTitle);
             talnonixError = "OnCreate";
             base.OnCreate(savedInstanceState);
-            ProgressBarHandler progress = new ProgressBarHandler(this);
+            progress = new ProgressBarHandler(this);
             talnonixError = "ProgressBarHandler";
-            this.progress = progress;
-            this.progress.show();
+            progress.show();
             talnonixError = "progress.show()";
             try
             {
@@ -83,7 +82,7 @@ namespace elraLor
                         SetContentView(Resource.Layout.mainbrowserEmployee);
                     }
                     talnonixError = "B3";
-                    WebView web = (WebView)FindViewById(Resource.Id.webkit);
+                    WebView web = FindViewById<WebView>(Resource.Id.webkit);
                     talnonixError = "B3b";
                     StatusBarHandler.SetStatusBar(Window, Android.Graphics.Color.ParseColor("#517196"), "Light");
                     talnonixError = "B3c";
@@ -105,7 +104,7 @@ namespace elraLor
 
                         Intent i = new Intent(MediaStore.ActionImageCapture);
                         Java.IO.File imageStorageDir;
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                         {
                             imageStorageDir = new Java.IO.File(
                                     Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDcim),
@@ -121,7 +120,7 @@ namespace elraLor
 
                         // Earlier photos are cleared only from the app's own folder, never from the
                         // phone's public camera folder.
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 29 && imageStorageDir.Exists())
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q && imageStorageDir.Exists())
                         {
                             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(imageStorageDir.AbsolutePath);
 
@@ -143,7 +142,7 @@ namespace elraLor
                         i.PutExtra(MediaStore.ExtraOutput, mCapturedImageURI);
 
                         Intent filePickerIntent = null;
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 19)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.Kitkat)
                         {
                             filePickerIntent = new Intent(Intent.ActionGetContent);
                         }
@@ -321,7 +320,7 @@ namespace elraLor
 
         private void CreateNotificationChannel()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 return;
             }
@@ -410,12 +409,10 @@ namespace elraLor
                         {
                             if (element.CalendarEventId != null)
                             {
-                                ContentValues eventDel = new ContentValues();
-                                Android.Net.Uri eventUriDel = null;
-                                eventUriDel = ContentUris.WithAppendedId(CalendarContract.Events.ContentUri, long.Parse(element.CalendarEventId));
+                                Android.Net.Uri eventUriDel = ContentUris.WithAppendedId(CalendarContract.Events.ContentUri, long.Parse(element.CalendarEventId));
                                 if (eventUriDel != null)
                                 {
-                                    int rows = view.Context.ContentResolver.Delete(eventUriDel, null, null);
+                                    view.Context.ContentResolver.Delete(eventUriDel, null, null);
                                 }
                                 calendarInfo.Add(new CalendarInfo { ActionId = 0, CalendarEventId = element.CalendarEventId, EmployeeId = ConnectionM.Session.EmployeeId, PhoneModel = phoneModel });
                                 talnonixError = "cal.3";
@@ -516,7 +513,6 @@ namespace elraLor
                     DialogHandler.ShowPushDialog(c, "AlroNor", calendarExceptionText);
                 }
                 CrashlyticsHandler.LogException(ex, talnonixError);
-                var exceptionError = new ArgumentException("Browser.OnCreate felrad = " + talnonixError, "Browser.OnCreate felrad " + talnonixError + " " + ex.InnerException?.ToString());
             }
 
         }
@@ -544,8 +540,7 @@ namespace elraLor
             {
                 if (!ConnectionM.RestorePassword)
                 {
-                    Intent intent = null;
-                    intent = new Intent(this, typeof(MainActivity));
+                    Intent intent = new Intent(this, typeof(MainActivity));
                     intent.AddFlags(ActivityFlags.ResetTaskIfNeeded);
                     this.StartActivity(intent);
                 }
@@ -614,7 +609,7 @@ namespace elraLor
 
             public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, WebChromeClient.FileChooserParams fileChooserParams)
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 33)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
                 {
                     if (ContextCompat.CheckSelfPermission(_context, Android.Manifest.Permission.ReadExternalStorage) != (int)Android.Content.PM.Permission.Granted
                   || ContextCompat.CheckSelfPermission(_context, Android.Manifest.Permission.WriteExternalStorage) != (int)Android.Content.PM.Permission.Granted
@@ -698,14 +693,14 @@ namespace elraLor
                     view.LoadUrl(ConnectionM.Href + "/" + ConnectionM.MobilePath + "/Home/Index", Browser.startHeaders);
                     return true;
                 }
-                if (url.ToString().Contains("tel:"))
+                if (url.Contains("tel:"))
                 {
-                    var uri = Android.Net.Uri.Parse(url.ToString());
+                    var uri = Android.Net.Uri.Parse(url);
                     var intent = new Intent(Intent.ActionView, uri);
                     view.Context.StartActivity(Intent.CreateChooser(intent, "Call using: "));
                     return true;
                 }
-                if (url.ToString().Contains("calendar"))
+                if (url.Contains("calendar"))
                 {
                     var browser = new Browser();
 
@@ -721,18 +716,18 @@ namespace elraLor
                     }
                     return true;
                 }
-                if (url.ToString().Contains("sms:"))
+                if (url.Contains("sms:"))
                 {
-                    var uri = Android.Net.Uri.Parse(url.ToString());
+                    var uri = Android.Net.Uri.Parse(url);
                     var sendIntent = new Intent(Intent.ActionSendto, uri);
 
                     sendIntent.ResolveActivity(_context.PackageManager);
                     view.Context.StartActivity(Intent.CreateChooser(sendIntent, "Send SMS using: "));
                     return true;
                 }
-                if (url.ToString().Contains("mailto:"))
+                if (url.Contains("mailto:"))
                 {
-                    var uri = Android.Net.Uri.Parse(url.ToString());
+                    var uri = Android.Net.Uri.Parse(url);
                     var intent = new Intent(Intent.ActionSendto, uri);
                     try
                     {
@@ -745,15 +740,14 @@ namespace elraLor
                     }
                     return true;
                 }
-                if (url.ToString().Contains("Account/Login") && ConnectionM.RestorePassword)
+                if (url.Contains("Account/Login") && ConnectionM.RestorePassword)
                 {
-                    Intent intent = null;
-                    intent = new Intent(view.Context, typeof(MainActivity));
+                    Intent intent = new Intent(view.Context, typeof(MainActivity));
                     intent.AddFlags(ActivityFlags.ResetTaskIfNeeded);
                     view.Context.StartActivity(intent);
                     return true;
                 }
-                if(url.ToString().Contains("LogOff"))
+                if(url.Contains("LogOff"))
                 {
                     LogOut(url);
                 }

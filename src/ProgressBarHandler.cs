@@ -29,7 +29,7 @@ namespace elraLor
                 mProgressBar = new Android.Widget.ProgressBar(context, null, Android.Resource.Attribute.ProgressBarStyleLarge);
 
                 var color = Color.ParseColor("#e9008c");
-                mProgressBar.IndeterminateTintList = (ColorStateList.ValueOf(color));
+                mProgressBar.IndeterminateTintList = ColorStateList.ValueOf(color);
                 mProgressBar.Indeterminate = true;
 
                 var param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);

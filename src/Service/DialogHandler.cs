@@ -7,8 +7,8 @@ namespace elraLor.Service
     {
         public static void CreateDialog(Context c, string title = "", string message = "")
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(c, 16974551);
-            builder.SetIcon(2131165365);
+            AlertDialog.Builder builder = new AlertDialog.Builder(c, Android.Resource.Style.ThemeOverlayMaterialDialogAlert);
+            builder.SetIcon(Resource.Drawable.Icon);
             builder.SetTitle(title);
 
             builder.SetMessage(message);
@@ -22,9 +22,9 @@ namespace elraLor.Service
         }
         public static void ShowPushDialog(Context c, string head, string body)
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(c, 16974551);
+            AlertDialog.Builder builder = new AlertDialog.Builder(c, Android.Resource.Style.ThemeOverlayMaterialDialogAlert);
             builder.SetTitle(head);
-            builder.SetIcon(2131165365);
+            builder.SetIcon(Resource.Drawable.Icon);
 
             builder.SetMessage(body);
             builder.SetCancelable(true);
@@ -37,11 +37,11 @@ namespace elraLor.Service
         }
         public static void ShowConnectionDialog(Context c)
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(c, 16974551);
-            builder.SetIcon(2131165365);
-            builder.SetTitle(2131755092);
+            AlertDialog.Builder builder = new AlertDialog.Builder(c, Android.Resource.Style.ThemeOverlayMaterialDialogAlert);
+            builder.SetIcon(Resource.Drawable.Icon);
+            builder.SetTitle(Resource.String.connection_title);
 
-            builder.SetMessage(2131755091);
+            builder.SetMessage(Resource.String.connection_message);
             builder.SetCancelable(true);
             builder.SetPositiveButton("OK", (a, e) =>
             {

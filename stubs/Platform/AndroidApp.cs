@@ -334,7 +334,7 @@ namespace Android.OS
         public void PutString(string key, string value) => _values[key] = value;
     }
 
-    public enum BuildVersionCodes { M = 23, S = 31, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { Kitkat = 19, M = 23, O = 26, Q = 29, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
 
     public static class Build
     {

@@ -235,5 +235,9 @@ namespace Android
             public const int SimpleSpinnerItem = 17367048;
             public const int SimpleSpinnerDropDownItem = 17367049;
         }
+        public static class Style
+        {
+            public const int ThemeOverlayMaterialDialogAlert = 16974551;
+        }
     }
 }

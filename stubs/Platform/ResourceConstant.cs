@@ -1,6 +1,6 @@
 // Stand-in for the resource designer that the Android build generates from src/Resources: each
-// resource that src/ names, with its number. The numbers that Service/DialogHandler.cs writes out
-// keep their values (Icon, connection_title, connection_message).
+// resource that src/ names, with its number. Icon, connection_title and connection_message keep
+// the numbers that the app was built with.
 namespace _Microsoft.Android.Resource.Designer
 {
     public class ResourceConstant
